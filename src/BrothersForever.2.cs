@@ -142,7 +142,7 @@ namespace BrothersForeverNS
 
         public Environ LoadAbandonedTemple(Environ environ)
         {
-            ProcessMapFile(environ, @".\Data\Maps\Temple.xml");
+            ProcessMapFile(environ, @"./Data/Maps/Temple.xml");
             if (!environ.LoadedIntoMemory)
             {
                 Inventory chestContent = new Inventory(CHUNKSIZE);
@@ -212,7 +212,7 @@ namespace BrothersForeverNS
         private Dictionary<WeaponID, Weapon> Weapons = new Dictionary<WeaponID, Weapon>();
         public TimeSpan PeriodicLevelUpdatesOncePer = new TimeSpan(0, 0, 1);
 
-        public string QUICKSAVE_FILENAME = @".\Saves\Quicksave.xml";
+        public string QUICKSAVE_FILENAME = @"./Saves/Quicksave.xml";
         public float FIRE_CHARGE = 0.9f;
         public float PROJECTILE_VITESSE = 0.8f;
         private DateTime NextEquatecSendIn = DateTime.Now;
@@ -261,7 +261,7 @@ namespace BrothersForeverNS
             Window.Title = "Streamstep Tech Demo";
             IsMouseVisible = true;
             Content.RootDirectory = "Content";
-            keyInput = new KeyboardInput(Window.Handle);
+            keyInput = new KeyboardInput(Window);
         }
 
         public void SetResolution(int w, int h)

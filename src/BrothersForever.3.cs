@@ -470,7 +470,7 @@ namespace BrothersForeverNS
 
         private void SetHeading(Vector2 vector2)
         {
-            Player.Rotation = (float)Math.Atan2(vector2.Y, vector2.X);
+            Player.Rotation = (float)Math.Atan2(vector2.X, vector2.Y);
         }
 
         private void SetHeading(float r)

@@ -615,7 +615,7 @@ namespace BrothersForeverNS
         {
             get
             {
-                if (BrothersForever.CurrentLanguage == BrothersForever.Language.English)
+                if (BrothersForever.CurrentLanguage == LanguageID.English)
                 {
                     return Name;
                 }

@@ -222,8 +222,8 @@ namespace BrothersForeverNS
         public List<ResultLine> IRP_GoldResults;
         public List<ResultLine> IRP_TimeResults;
         public bool BriefingJumpToActionImmediately;
-        public float loadingPercentage;
-        public string loadingText;
+        public float LoadingPercentage;
+        public string LoadingText;
 
         public FSound vo0;
         public FSound vo1;
@@ -513,11 +513,11 @@ namespace BrothersForeverNS
             Environs.Clear();
 
             Texture2D streamstepTexture;
-            using (FileStream fsChunk1 = new FileStream(@".\Data\Maps\Streamstep.bmp", FileMode.Open))
+            using (FileStream fsChunk1 = new FileStream(@"./Data/Maps/Streamstep.bmp", FileMode.Open))
                 streamstepTexture = Texture2D.FromStream(graphics.GraphicsDevice, fsChunk1);
 
             Texture2D templeTexture;
-            using (FileStream fsChunk2 = new FileStream(@".\Data\Maps\Temple.bmp", FileMode.Open))
+            using (FileStream fsChunk2 = new FileStream(@"./Data/Maps/Temple.bmp", FileMode.Open))
                 templeTexture = Texture2D.FromStream(graphics.GraphicsDevice, fsChunk2);
 
             Environ Streamstep = new Environ(@"Streamstep", streamstepTexture, imgIconStreamstep);

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -19,10 +18,10 @@ namespace BrothersForeverNS
             GraphicsDevice.Clear(Color.Black);
             CenterScreen = new Vector2(graphics.PreferredBackBufferWidth / 2, graphics.PreferredBackBufferHeight / 2);
             float ElapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
-            MouseOverButton = MenuButtons.Null;
+            MouseOverButton = MenuButtons.None;
             selectedInventory = null;
             selectedItemNum = null;
-            selectedSkill = Skill.Null;
+            selectedSkill = Skill.None;
             if (CurrentScreen == Screen.Level)
             {
                 DrawD3D();

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -14,7 +13,7 @@ namespace BrothersForeverNS
         {
             spriteBatch.Draw(imgPixel, rect, clr);
         }
-        void DrawRectangle(Rectangle rect, Color clr, int thickness)
+        void DrawRectangle(Rectangle rect, Color clr, int thickness = 1)
         {
             spriteBatch.Draw(imgPixel, new Rectangle(rect.X, rect.Y, rect.Width, thickness), clr);
             spriteBatch.Draw(imgPixel, new Rectangle(rect.X, rect.Y, thickness, rect.Height), clr);

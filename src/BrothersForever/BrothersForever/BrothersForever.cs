@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
-using System.Windows.Forms;
-using SGL;
 using System.Xml.Linq;
 #endregion
 
@@ -91,7 +89,7 @@ namespace BrothersForeverNS
                 Rectangle rr = new Rectangle(r.X + 10, r.Y + 140, r.Width - 20, 340);
                 FillRectangle(rr, colorWhite);
                 DrawRectangle(rr, colorBlack, 2);
-                Vector2 sizeOnScreen;
+                Rectangle sizeOnScreen;
                 DrawString(spriteBatch, fontMedium, FeedbackText + (flickeringAlfa >= (flickeringAlfaMaximum - flickeringAlfaMinimum) / 2 + flickeringAlfaMinimum ? "|" : ""), new Rectangle(rr.X + 4, rr.Y + 4, rr.Width - 8, rr.Height - 8), colorBlack, TextAlignment.TopLeft, true, new Vector2(0, 0), out sizeOnScreen);
 
                 DrawButton(MenuButtons.SendFeedback, ii("Send", "Odeslat"), new Rectangle(r.X + r.Width / 2 - 150, r.Y + 500, 300, 40), alfaDialogs, false, false, -1, -1, -1, p, InterfaceControlStyle.BlueButton);

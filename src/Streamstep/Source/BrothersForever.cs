@@ -466,7 +466,7 @@ namespace BrothersForeverNS
 						environ.Fields[x, y].TextureID = texture;
 						if (monster != "")
 						{
-							if (!environ.DeadMonsters.Contains(mids))
+							if (!environ.LoadedIntoMemory && !environ.DeadMonsters.Contains(mids))
 							{
 								environ.NPCs.Add(this.CreateNewMonster(mids, x + 0.5f, y + 0.5f, monster, -1f));
 							}

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
-using BF2.Properties;
 using Debug = System.Diagnostics.Debug;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 using Microsoft.Xna.Framework.Media;
@@ -278,7 +277,7 @@ namespace BrothersForeverNS
                             Save(settingsFilename, globalSettings);
                             break;
 
-                        case MenuButtons.Resolution1024x768:
+                        case MenuButtons.VideoModeSlider:
                             globalSettings.PreferredWindowWidth = Resolutions[(int)MouseOverSlide].Width;
                             globalSettings.PreferredWindowHeight = Resolutions[(int)MouseOverSlide].Height;
                             SetResolution(globalSettings.PreferredWindowWidth, globalSettings.PreferredWindowHeight);
@@ -802,6 +801,8 @@ namespace BrothersForeverNS
                                         Monsters[j].HP -= a.Damage;
                                         Monsters[j].Alert = true;
                                         AlertNearbies(Monsters[j]);
+                                        if (globalSettings.HlaskyFrequency > HlaskyFrequencies.None_Level1)
+                                            PlayUnimportantSoundIfNoCurrent(voicebankHit[rgen.Next(0, voicebankHit.Count)]);
                                         break;
                                     }
                                 }

@@ -2,13 +2,11 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows.Forms;
 
 namespace BrothersForeverNS
 {
@@ -53,10 +51,10 @@ namespace BrothersForeverNS
             p.IsSave = isSave;
             for (int i = 0; i < 10; i++)
             {
-                if (System.IO.File.Exists(BrothersForever.settingsDirectory + "\\Save" + i + ".xml"))
+                if (System.IO.File.Exists(BrothersForever.settingsDirectory + "/Save" + i + ".xml"))
                 {
                   Savefile s = new Savefile();
-                  s.LoadFrom(BrothersForever.settingsDirectory + "\\Save" + i + ".xml");
+                  s.LoadFrom(BrothersForever.settingsDirectory + "/Save" + i + ".xml");
                     p.Savefiles.Add(s);
                 }
                 else
