@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using BrothersForeverNS;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -85,12 +88,34 @@ namespace Streamstep.Tests
         public object Call(string name, params object[] args)
         {
             foreach (MethodInfo m in typeof(BrothersForever).GetMethods(All))
-                if (m.Name == name && m.GetParameters().Length == args.Length)
+                if (m.Name == name && m.GetParameters().Length == args.Length
+                    && m.GetParameters().Select((par, i) => args[i] == null || Nullable.GetUnderlyingType(par.ParameterType) == args[i].GetType() || par.ParameterType.IsInstanceOfType(args[i])).All(ok => ok))
                     return m.Invoke(Game, args);
             throw new MissingMethodException(name);
         }
 
         public Character Player { get { return Get<Character>("Player"); } }
+        public List<Obstacle> Obstacles { get { return Get<List<Obstacle>>("Obstacles"); } }
+
+        public bool IsBlocked(Vector2 target, Vector2 from)
+        {
+            return (bool)Call("IsBlocked", target, false, false, 0f, from);
+        }
+
+        /// <summary>Moves the player into an environment through its entrance's Confirm popup (InteractWithBuilding, first button).</summary>
+        public void Enter(Obstacle entrance)
+        {
+            Game.InteractWithBuilding(entrance);
+            Game.EffectPopupButtonAction(Game.ActivePopup, Game.ActivePopup.Buttons[0]);
+        }
+
+        /// <summary>One Update in which the left mouse button is released, as after a click.</summary>
+        public void Click()
+        {
+            Mouse.SetPosition(512, 384);
+            Set("oldMs", new MouseState(512, 384, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+            Call("Update", new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
+        }
 
         public void Dispose()
         {
