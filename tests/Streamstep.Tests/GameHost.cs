@@ -65,6 +65,9 @@ namespace Streamstep.Tests
         {
             Do(() =>
             {
+                CloseTalk();
+                Game.VoiceQueue.Clear();
+                Set("CurrentVoice", null);
                 Game.StartOrLoadGame(new StartOrLoadGameParams(true, ""));
                 Set("CurrentScreen", Enum.Parse(typeof(BrothersForeverNS.Screen), "Level"));
                 Game.LeaveBriefing();
@@ -105,8 +108,17 @@ namespace Streamstep.Tests
         /// <summary>Moves the player into an environment through its entrance's Confirm popup (InteractWithBuilding, first button).</summary>
         public void Enter(Obstacle entrance)
         {
+            CloseTalk();
             Game.InteractWithBuilding(entrance);
             Game.EffectPopupButtonAction(Game.ActivePopup, Game.ActivePopup.Buttons[0]);
+        }
+
+        /// <summary>Ends a conversation and closes the popups, as ESC does.</summary>
+        public void CloseTalk()
+        {
+            Game.CurrentDialogue = null;
+            Game.PopupStack.Clear();
+            Game.ActivePopup = null;
         }
 
         /// <summary>One Update in which the left mouse button is released, as after a click.</summary>
