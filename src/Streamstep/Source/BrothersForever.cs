@@ -246,7 +246,9 @@ namespace BrothersForeverNS
 				}
 				foreach (Monster m in env.NPCs)
 				{
-					file.ActiveMonsters.Add(new Savedmonster(m.PersonalID, m.Name, m.HP, m.Location, m.Alert));
+					// the active monsters are restored into the saved environment only
+					if (env == CurrentEnvironment)
+						file.ActiveMonsters.Add(new Savedmonster(m.PersonalID, m.Name, m.HP, m.Location, m.Alert));
 				}
 			}
 		}
