@@ -206,13 +206,13 @@ namespace BrothersForeverNS
             switch (type)
             {
                 case "Ice Monster":
-                    m = new Monster(id, type, x, y, true, 20, false, GetTextureByMonsterName(type), 25, 5, 5, 1f, 0.5f, 4f);
+                    m = new Monster(id, type, x, y, true, 20, false, GetTextureByMonsterName(type), 25, 5, 5, 1f, 0.3f, 4f);
                     break;
                 case "Fire Monster":
-                    m = new Monster(id, type, x, y, true, 25, false, GetTextureByMonsterName(type), 40, 8, 8, 1.2f, 1f, 4f);
+                    m = new Monster(id, type, x, y, true, 25, false, GetTextureByMonsterName(type), 40, 8, 8, 1.2f, 0.6f, 4f);
                     break;
                 default:
-                    m = new Monster(id, "Green Monster", x, y, false, 15, false, GetTextureByMonsterName(type), 18, 4, 4, 1f, 0.3f, 4f);
+                    m = new Monster(id, "Green Monster", x, y, false, 15, false, GetTextureByMonsterName(type), 18, 4, 4, 1f, 0.15f, 4f);
                     break;
             }
             if (hp >= 0f)
