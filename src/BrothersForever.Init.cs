@@ -190,6 +190,7 @@ namespace BrothersForeverNS
                     {
                         StopVoice(CurrentVoice);
                         StopVoice(BackgroundVoice);
+                        StopSFX(level0Mechanical);
                         CurrentVoice = null;
                         VoiceQueue.Clear();
                         CurrentDialogue = null;
@@ -340,6 +341,9 @@ namespace BrothersForeverNS
             CurrentHighOverhead = null;
             LastPlayerDamageOn = DateTime.Now;
             HighOverheadQueue.Add(new HighOverhead(CurrentEnvironment.DisplayName));
+            if (level0Mechanical != null)
+                StopSFX(level0Mechanical);
+            PlaySFX_repetitive(soundMotor);
             TutorialShowHelp(ii("Press [TAB] to enter the character menu.", "Stiskněte [TAB] pro vstup do menu postavy."));
         }
 
