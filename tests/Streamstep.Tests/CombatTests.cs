@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BrothersForeverNS;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Streamstep.Tests
@@ -37,6 +38,14 @@ namespace Streamstep.Tests
                 Assert.Equal(target.Name, corpse.MonsterName);
                 Assert.Equal(target.Location, corpse.Location);
                 Assert.True(corpse.Inventory.Gold > 0);
+                host.Player.Location += new Vector2(0.3f, 0f);
+                host.Set("oldKs", new KeyboardState(Keys.Space));
+            });
+            host.Frames(1);
+            host.Do(() =>
+            {
+                Assert.DoesNotContain(host.Obstacles, o => o.Type == ObstacleType.Corpse);
+                Assert.True(host.Player.Gold > 0);
             });
         }
 

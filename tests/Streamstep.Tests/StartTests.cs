@@ -20,6 +20,31 @@ namespace Streamstep.Tests
         }
 
         [Fact]
+        public void PopupsFadeInAndOutAndTheTopOneIsActive()
+        {
+            host.Do(() =>
+            {
+                host.CloseTalk();
+                Popup options = Popup.CreateOptions();
+                Popup quit = Popup.CreateConfirm("?", null, "QUIT", "QUIT", "Yes", "No");
+                host.Game.NewPopup(options);
+                host.Game.NewPopup(quit);
+                Assert.Same(quit, host.Game.ActivePopup);
+                host.Game.UpdatePopups(0.1f);
+                Assert.InRange(quit.Alfa, 0.5f, 0.9f);
+                host.Game.UpdatePopups(1f);
+                Assert.Equal(1f, quit.Alfa);
+
+                host.Game.EffectPopupButtonAction(quit, quit.Buttons[1]);
+                Assert.Same(options, host.Game.ActivePopup);
+                Assert.Contains(quit, host.Game.PopupStack);
+                host.Game.UpdatePopups(1f);
+                Assert.DoesNotContain(quit, host.Game.PopupStack);
+                host.CloseTalk();
+            });
+        }
+
+        [Fact]
         public void ControlInvokesItsClickOnlyWhenItHasOne()
         {
             int clicks = 0;
