@@ -101,15 +101,8 @@ namespace BrothersForeverNS
             };
             if (File.Exists(settingsFilename))
             {
-                try
-                {
-                    using (FileStream fs = File.OpenRead(settingsFilename))
-                        globalSettings = (GameSettings)new XmlSerializer(typeof(GameSettings)).Deserialize(fs);
-                }
-                catch (InvalidOperationException)
-                {
-                    // unreadable settings: the defaults are used and written again
-                }
+                using (FileStream fs = File.OpenRead(settingsFilename))
+                    globalSettings = (GameSettings)new XmlSerializer(typeof(GameSettings)).Deserialize(fs);
             }
             if (string.IsNullOrEmpty(globalSettings.InstallID))
             {

@@ -97,11 +97,6 @@ namespace FMOD
             return RESULT.OK;
         }
 
-        public RESULT update()
-        {
-            return RESULT.OK;
-        }
-
         private static string FindFile(string name)
         {
             if (string.IsNullOrEmpty(name))

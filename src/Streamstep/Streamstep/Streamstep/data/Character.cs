@@ -42,13 +42,7 @@ namespace BrothersForeverNS
 
         public Weapon EquippedWeapon
         {
-            get
-            {
-                Weapon w;
-                if (Weapons != null && Weapons.TryGetValue((WeaponID)equippedWeaponID, out w))
-                    return w;
-                return null;
-            }
+            get { return Weapons[(WeaponID)equippedWeaponID]; }
         }
 
         public void NextWeapon()
