@@ -62,189 +62,80 @@ namespace FMOD
             return RESULT.OK;
         }
 
-        /// <summary>Loads a WAV file. A relative name is looked up in the working directory,
-        /// then beside the game's executable.</summary>
+        /// <summary>Loads a WAV file.</summary>
         public RESULT createSound(string name, MODE mode, ref Sound sound)
         {
-            string path = FindFile(name);
-            if (path == null)
+            if (!File.Exists(name))
             {
                 return RESULT.ERR_FILE_NOTFOUND;
             }
             try
             {
-                using (FileStream stream = File.OpenRead(path))
+                using (FileStream stream = File.OpenRead(name))
                 {
-                    sound = new Sound(SoundEffect.FromStream(stream));
+                    sound = new Sound { Effect = SoundEffect.FromStream(stream) };
                 }
                 return RESULT.OK;
             }
             catch (Exception)
             {
-                // Not a readable PCM WAV, or the file could not be opened.
+                // Not a readable PCM WAV, or no audio device.
                 return RESULT.ERR_FILE_BAD;
             }
         }
 
-        /// <summary>Starts the sound on a new channel (unless paused).</summary>
+        /// <summary>Starts the sound on a new channel.</summary>
         public RESULT playSound(CHANNELINDEX channelid, Sound sound, bool paused, ref Channel channel)
         {
-            if (sound == null || sound.Effect == null || sound.Effect.IsDisposed)
+            if (sound == null)
             {
                 return RESULT.ERR_INVALID_HANDLE;
             }
-            channel = new Channel(sound, paused);
+            channel = new Channel(sound.Effect);
             return RESULT.OK;
-        }
-
-        private static string FindFile(string name)
-        {
-            if (string.IsNullOrEmpty(name))
-            {
-                return null;
-            }
-            if (File.Exists(name))
-            {
-                return name;
-            }
-            if (!Path.IsPathRooted(name))
-            {
-                string besideExe = Path.Combine(AppContext.BaseDirectory, name);
-                if (File.Exists(besideExe))
-                {
-                    return besideExe;
-                }
-            }
-            return null;
         }
     }
 
     /// <summary>A loaded sound: holds the SoundEffect.</summary>
     public class Sound
     {
-        internal Sound(SoundEffect effect)
-        {
-            Effect = effect;
-        }
-
-        internal SoundEffect Effect { get; }
+        internal SoundEffect Effect;
     }
 
     /// <summary>One playing of a sound, through a SoundEffectInstance.</summary>
     public class Channel
     {
-        private readonly Sound sound;
-        private SoundEffectInstance instance;
-        private readonly Stopwatch clock = new Stopwatch();
-        private readonly bool paused;
+        private readonly SoundEffectInstance instance;
+        private readonly TimeSpan duration;
+        private readonly Stopwatch clock = Stopwatch.StartNew();
         private bool stopped;
 
-        internal Channel(Sound sound, bool paused)
+        internal Channel(SoundEffect effect)
         {
-            this.sound = sound;
-            this.paused = paused;
-            try
-            {
-                instance = sound.Effect.CreateInstance();
-                if (!paused)
-                {
-                    instance.Play();
-                }
-            }
-            catch (Exception)
-            {
-                // No voice to be had: the channel still keeps the sound's time,
-                // so whatever waits for it (subtitles) lasts as long as the sound.
-                instance = null;
-            }
-            if (!paused)
-            {
-                clock.Start();
-            }
+            duration = effect.Duration;
+            instance = effect.CreateInstance();
+            instance.Play();
         }
 
         public RESULT setVolume(float volume)
         {
-            if (instance != null && !stopped)
-            {
-                try
-                {
-                    instance.Volume = Math.Clamp(volume, 0f, 1f);
-                }
-                catch (ObjectDisposedException)
-                {
-                }
-            }
+            instance.Volume = Math.Clamp(volume, 0f, 1f);
             return RESULT.OK;
         }
 
-        /// <summary>True from playSound until the sound has played its length or was stopped.
-        /// Goes by the elapsed time as well as the instance's state, so that it also ends
-        /// where audio is not really rendered.</summary>
+        /// <summary>True until the sound has played its length or was stopped; goes by the elapsed
+        /// time as well as the instance's state, so that it also ends where audio is not rendered.</summary>
         public RESULT isPlaying(ref bool isplaying)
         {
-            isplaying = CheckPlaying();
+            isplaying = !stopped && instance.State == SoundState.Playing && clock.Elapsed < duration;
             return RESULT.OK;
         }
 
         public RESULT stop()
         {
-            Finish();
-            return RESULT.OK;
-        }
-
-        private bool CheckPlaying()
-        {
-            if (stopped)
-            {
-                return false;
-            }
-            if (paused)
-            {
-                // Never started (the game has no call that unpauses); FMOD reports
-                // a paused channel as playing.
-                return true;
-            }
-            bool instanceDone = false;
-            if (instance != null)
-            {
-                try
-                {
-                    instanceDone = instance.State == SoundState.Stopped;
-                }
-                catch (ObjectDisposedException)
-                {
-                    instanceDone = true;
-                }
-            }
-            if (instanceDone || clock.Elapsed >= sound.Effect.Duration)
-            {
-                Finish();
-                return false;
-            }
-            return true;
-        }
-
-        private void Finish()
-        {
-            if (stopped)
-            {
-                return;
-            }
             stopped = true;
-            clock.Stop();
-            if (instance != null)
-            {
-                try
-                {
-                    instance.Stop(true);
-                    instance.Dispose();
-                }
-                catch (ObjectDisposedException)
-                {
-                }
-                instance = null;
-            }
+            instance.Stop(true);
+            return RESULT.OK;
         }
     }
 }
