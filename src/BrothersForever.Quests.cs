@@ -9,7 +9,7 @@ namespace BrothersForeverNS
         #region Voices
 
         /// <summary>
-        /// Creates the sound system (FMOD Ex where it can be had, else the stand-in's) and the player's quips.
+        /// Creates the sound system (the stand-in's: FMOD Ex's Factory refuses every 64-bit process) and the player's quips.
         /// </summary>
         private void InitializeVoices()
         {

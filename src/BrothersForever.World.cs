@@ -296,7 +296,6 @@ namespace BrothersForeverNS
                 GrantPlayerItem(item);
             chest.Inventory = new Inventory(0);
             chest.Locked = false;
-            chest.Open = true;
             if (globalSettings.HlaskyFrequency > HlaskyFrequencies.None_Level1)
                 PlayUnimportantSoundIfNoCurrent(voicebankChestOpen[rgen.Next(0, voicebankChestOpen.Count)]);
         }

@@ -1,7 +1,7 @@
 # Stand-in for the game's web server, http://highscores.example/control.php, which
 # cannot be had. The game reaches it as an HTTP proxy (http_proxy=http://127.0.0.1:PORT),
-# so requests come with an absolute URI; plain paths are accepted too. Every request to
-# control.php gets 200 with an empty body and one line in the log file: the action,
+# so requests come with an absolute URI; plain paths are accepted too. Every GET
+# gets 200 with an empty body and one line in the log file: the action,
 # then the other parameters URL-decoded. Python 3 standard library only.
 #
 #   python3 stubs/highscores_server.py --port 8765 --log PATH
@@ -31,37 +31,12 @@ class Handler(BaseHTTPRequestHandler):
     server_version = "highscores-stub"
     protocol_version = "HTTP/1.1"
 
-    def _answer(self):
-        target = urlsplit(self.path)  # absolute URI (proxy form) or plain path
-        if target.path.rstrip("/").endswith("/control.php") or target.path == "control.php":
-            self.server.write_log(log_line(target.query))
-            self.send_response(200)
-            self.send_header("Content-Type", "text/plain")
-            self.send_header("Content-Length", "0")
-            self.end_headers()
-        else:
-            body = b"not found\n"
-            self.send_response(404)
-            self.send_header("Content-Type", "text/plain")
-            self.send_header("Content-Length", str(len(body)))
-            self.end_headers()
-            if self.command != "HEAD":
-                self.wfile.write(body)
-
-    def _drain_body(self):
-        length = int(self.headers.get("Content-Length") or 0)
-        if length > 0:
-            self.rfile.read(length)
-
     def do_GET(self):
-        self._answer()
-
-    def do_HEAD(self):
-        self._answer()
-
-    def do_POST(self):
-        self._drain_body()
-        self._answer()
+        self.server.write_log(log_line(urlsplit(self.path).query))
+        self.send_response(200)
+        self.send_header("Content-Type", "text/plain")
+        self.send_header("Content-Length", "0")
+        self.end_headers()
 
     def log_message(self, format, *args):
         pass  # quiet: no per-request output

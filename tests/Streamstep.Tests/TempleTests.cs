@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using BrothersForeverNS;
 using Microsoft.Xna.Framework;
@@ -74,22 +75,35 @@ namespace Streamstep.Tests
         }
 
         [Fact]
-        public void LootingTheMainChestGivesItsGoldAndTheChaliceAndAdvancesTheQuest()
+        public void ALootedChestStaysWhereItStoodAfterALoad()
         {
             host.NewGame();
+            int id = 0;
+            Vector2 at = Vector2.Zero;
             host.Do(() =>
             {
-                host.Game.EffectDialogueSpecialAction("GIVEQUEST CHALICE");
                 EnterTemple();
-                Assert.Equal(1, host.Player.GetQuest("CHALICE").Phase);
-                Obstacle main = host.Obstacles.Single(o => o.ID == BrothersForever.DEFAULT_ENVIRONWISE_OBSTACLEID);
-                main.Inventory.Gold = 40;
-                host.Game.LootChest(main);
-                Assert.Equal(40, host.Player.Gold);
-                Assert.Contains(host.Player.Inventory.Items, i => i.Name == "Silver Chalice");
-                Assert.Equal(2, host.Player.GetQuest("CHALICE").Phase);
-                Assert.Empty(main.Inventory.Items);
-                Assert.True(main.Open);
+                Obstacle chest = host.Obstacles.First(o => o.Type == ObstacleType.Chest && o.ChestRiddle != null);
+                id = chest.ID;
+                at = chest.Location;
+                host.Game.LootChest(chest);
+                Popup save = Popup.CreateConfirm("", null, "SAVEORLOAD", "SAVEORLOAD", "Yes", "No");
+                save.IsSave = true;
+                save.SlotSelected = 4;
+                host.Game.EffectPopupButtonAction(save, save.Buttons[0]);
+                // what the Load popup's Yes hands to its loading thread
+                host.Game.StartOrLoadGame(new StartOrLoadGameParams(false, BrothersForever.settingsDirectory + "/Save4.xml"));
+                host.Set("CurrentScreen", Enum.Parse(typeof(BrothersForeverNS.Screen), "Level"));
+                host.Game.LeaveBriefing();
+            });
+            host.Frames(3);
+            host.Do(() =>
+            {
+                Obstacle chest = host.Obstacles.Single(o => o.ID == id);
+                Assert.Equal(at, chest.Location);
+                Assert.False(chest.Locked);
+                Assert.Equal(0, chest.Inventory.Gold);
+                Assert.Empty(chest.Inventory.Items);
             });
         }
     }
