@@ -74,11 +74,23 @@ namespace Streamstep.Tests
             });
         }
 
+        /// <summary>Saves to a slot through the Save popup's confirm, then loads it as the Load popup's Yes hands it to its loading thread.</summary>
+        void SaveAndLoad(int slot)
+        {
+            Popup save = Popup.CreateConfirm("", null, "SAVEORLOAD", "SAVEORLOAD", "Yes", "No");
+            save.IsSave = true;
+            save.SlotSelected = slot;
+            host.Game.EffectPopupButtonAction(save, save.Buttons[0]);
+            host.Game.StartOrLoadGame(new StartOrLoadGameParams(false, BrothersForever.settingsDirectory + "/Save" + slot + ".xml"));
+            host.Set("CurrentScreen", Enum.Parse(typeof(BrothersForeverNS.Screen), "Level"));
+            host.Game.LeaveBriefing();
+        }
+
         [Fact]
-        public void ALootedChestStaysWhereItStoodAfterALoad()
+        public void TheTempleKeepsItsLootedChestAndDeadMonsterThroughSavesMadeInTown()
         {
             host.NewGame();
-            int id = 0;
+            int id = 0, killedID = 0;
             Vector2 at = Vector2.Zero;
             host.Do(() =>
             {
@@ -87,14 +99,13 @@ namespace Streamstep.Tests
                 id = chest.ID;
                 at = chest.Location;
                 host.Game.LootChest(chest);
-                Popup save = Popup.CreateConfirm("", null, "SAVEORLOAD", "SAVEORLOAD", "Yes", "No");
-                save.IsSave = true;
-                save.SlotSelected = 4;
-                host.Game.EffectPopupButtonAction(save, save.Buttons[0]);
-                // what the Load popup's Yes hands to its loading thread
-                host.Game.StartOrLoadGame(new StartOrLoadGameParams(false, BrothersForever.settingsDirectory + "/Save4.xml"));
-                host.Set("CurrentScreen", Enum.Parse(typeof(BrothersForeverNS.Screen), "Level"));
-                host.Game.LeaveBriefing();
+                killedID = host.Game.Monsters[0].PersonalID;
+                host.Game.EnemyKilled(host.Game.Monsters[0]);
+                host.Enter(host.Obstacles.Single(o => o.Name == "Exit"));
+                SaveAndLoad(4);
+                // saved again at once, before the temple is entered
+                SaveAndLoad(5);
+                EnterTemple();
             });
             host.Frames(3);
             host.Do(() =>
@@ -104,6 +115,8 @@ namespace Streamstep.Tests
                 Assert.False(chest.Locked);
                 Assert.Equal(0, chest.Inventory.Gold);
                 Assert.Empty(chest.Inventory.Items);
+                Assert.DoesNotContain(host.Game.Monsters, m => m.PersonalID == killedID);
+                Assert.Single(host.Obstacles, o => o.Type == ObstacleType.Corpse);
             });
         }
     }

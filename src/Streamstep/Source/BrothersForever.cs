@@ -230,6 +230,13 @@ namespace BrothersForeverNS
 
 			foreach (Environ env in Environs)
 			{
+				// an environment not entered since the load keeps what the loaded save holds for it
+				if (!env.LoadedIntoMemory && CurrentSaveFile != null)
+				{
+					file.Obstacles.AddRange(CurrentSaveFile.Obstacles.FindAll(so => so.Environment == env.Name));
+					file.DeadInactiveMonsters.AddRange(CurrentSaveFile.DeadInactiveMonsters.FindAll(sm => sm.Environment == env.Name));
+					continue;
+				}
 
 				//obstacles
 				foreach (Obstacle o in env.Structures)
