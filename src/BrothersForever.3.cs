@@ -433,6 +433,7 @@ namespace BrothersForeverNS
                     if (popup == null || popup == ActivePopup)
                     {
                         MouseOverButton = menuButtons;
+                        MouseOverSlide = newMs.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed ? (newMs.X - rectangle.X) / (float)rectangle.Width : slidervalue;
                     }
                     if (menuButtons == MenuButtons.DialogueOption)
                     {
@@ -452,6 +453,8 @@ namespace BrothersForeverNS
                 }
                 DrawRectangle(rectangle, Color.Black);
                 DrawRectangle(new Rectangle(rectangle.X + 2, rectangle.Y + 2, rectangle.Width - 4, rectangle.Height - 4), Color.Black);
+                if (slidervalue >= 0)
+                    FillRectangle(new Rectangle(rectangle.X + (int)(slidervalue * rectangle.Width) - (8 / 2), rectangle.Y + 4, 8, rectangle.Height - 8), black);
                 if (IsOptionsDisplayed || (!isinoptions))
                 {
                     DrawStringSimplified("      " + text, rectangle, Color.FromNonPremultiplied(0, 0, 0, alfa), menuButtons == MenuButtons.DialogueOption ? fontDebug : fontMedium, TextAlignment.Left);

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using BrothersForeverNS;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Streamstep.Tests
@@ -109,6 +110,32 @@ namespace Streamstep.Tests
                 Assert.Equal(r.Height, host.Game.globalSettings.PreferredWindowHeight);
                 host.Game.SetResolution(1024, 768);
                 host.CloseTalk();
+            });
+        }
+
+        [Fact]
+        public void TheOldOptionsScreenSlidersSetTheVolumeOnlyWhilePressed()
+        {
+            host.Do(() =>
+            {
+                host.CloseTalk();
+                float volume = host.Game.globalSettings.MusicVolume;
+                Rectangle slider = new Rectangle(host.Get<int>("SCREENWIDTH") / 2 - 350 + 370, host.Get<int>("SCREENHEIGHT") / 2 - 250 + 20, 300, 60);
+                host.Set("IsOptionsDisplayed", true);
+                foreach (ButtonState button in new[] { ButtonState.Pressed, ButtonState.Released })
+                {
+                    int x = slider.X + (button == ButtonState.Pressed ? 75 : 240);
+                    host.Set("newMs", new MouseState(x, slider.Y + 30, 0, button, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+                    host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch").Begin();
+                    host.Game.DrawOptions(0f);
+                    host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch").End();
+                    host.Set("oldMs", new MouseState());
+                    host.Call("Update", new GameTime(System.TimeSpan.Zero, System.TimeSpan.FromSeconds(1 / 60.0)));
+                    Assert.Equal(0.25f, host.Game.globalSettings.MusicVolume);
+                }
+                host.Set("IsOptionsDisplayed", false);
+                host.Game.globalSettings.MusicVolume = volume;
+                host.Game.Save(host.Game.settingsFilename, host.Game.globalSettings);
             });
         }
 
