@@ -121,14 +121,15 @@ namespace Streamstep.Tests
                 host.CloseTalk();
                 float volume = host.Game.globalSettings.MusicVolume;
                 Rectangle slider = new Rectangle(host.Get<int>("SCREENWIDTH") / 2 - 350 + 370, host.Get<int>("SCREENHEIGHT") / 2 - 250 + 20, 300, 60);
+                Microsoft.Xna.Framework.Graphics.SpriteBatch sb = host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch");
                 host.Set("IsOptionsDisplayed", true);
                 foreach (ButtonState button in new[] { ButtonState.Pressed, ButtonState.Released })
                 {
                     int x = slider.X + (button == ButtonState.Pressed ? 75 : 240);
                     host.Set("newMs", new MouseState(x, slider.Y + 30, 0, button, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
-                    host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch").Begin();
+                    sb.Begin();
                     host.Game.DrawOptions(0f);
-                    host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch").End();
+                    sb.End();
                     host.Set("oldMs", new MouseState());
                     host.Call("Update", new GameTime(System.TimeSpan.Zero, System.TimeSpan.FromSeconds(1 / 60.0)));
                     Assert.Equal(0.25f, host.Game.globalSettings.MusicVolume);
