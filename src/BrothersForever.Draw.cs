@@ -29,7 +29,7 @@ namespace BrothersForeverNS
                 if (DrawMode == DrawMode.D2 || DrawMode == DrawMode.DallD)
                 {
                     int A = 255;
-                    if (DrawMode == DrawMode.DallD) A = CHUNKSIZE;
+                    if (DrawMode == DrawMode.DallD) A = 100;
                     int zoomX = (int)(SCREENWIDTH / TILESIZE);
                     int zoomY = (int)(SCREENHEIGHT / TILESIZE);
                     int firstX = Math.Max((int)Player.Location.X - zoomX / 2 - 1, 0);
@@ -128,7 +128,7 @@ namespace BrothersForeverNS
                 }
                 if (InFrontOfCreature != null)
                 {
-                    Rectangle HPbarRect = new Rectangle(SCREENWIDTH / 2 - 150, HEAVYCHUNKSIZE, 300, 40);
+                    Rectangle HPbarRect = new Rectangle(SCREENWIDTH / 2 - 150, 30, 300, 40);
                     spriteBatch.Draw(imgBarEmpty, HPbarRect, Color.White);
                     spriteBatch.Draw(imgBarRed, new Rectangle(HPbarRect.X, HPbarRect.Y, (int)(HPbarRect.Width * InFrontOfCreature.HP / InFrontOfCreature.MaxHP), HPbarRect.Height), Color.White);
                     DrawStringSimplified(InFrontOfCreature.DisplayName, HPbarRect, Color.White, fontMediumBold, TextAlignment.Middle);
@@ -162,11 +162,11 @@ namespace BrothersForeverNS
                     FillRectangle(new Rectangle(0, 0, SCREENWIDTH, SCREENHEIGHT), Color.FromNonPremultiplied(0, 0, 0, 200));
                     int HalfSmallOfTotalLength = (SCREENWIDTH - 250 - 40) / 2;
                     DrawStringSimplified("You sell:", new Rectangle(10, 0, HalfSmallOfTotalLength, 90), Color.White, fontMediumBold, TextAlignment.Middle);
-                    DrawStringSimplified("Merchant sells:", new Rectangle(HEAVYCHUNKSIZE + HalfSmallOfTotalLength, 0, HalfSmallOfTotalLength, 90), Color.White, fontMediumBold, TextAlignment.Middle);
+                    DrawStringSimplified("Merchant sells:", new Rectangle(30 + HalfSmallOfTotalLength, 0, HalfSmallOfTotalLength, 90), Color.White, fontMediumBold, TextAlignment.Middle);
                     spriteBatch.DrawString(fontMedium, "Your gold: " + Player.Inventory.Gold, new Vector2(13, 105), Color.White);
                     DrawInventory(new Rectangle(10, 140, HalfSmallOfTotalLength, SCREENHEIGHT - 300 - 40), new Rectangle(10, SCREENHEIGHT - 290, SCREENWIDTH - 250 - 20, 280), Player.Inventory, false, true, 255);
-                    DrawInventory(new Rectangle(HEAVYCHUNKSIZE + HalfSmallOfTotalLength, CHUNKSIZE, HalfSmallOfTotalLength, SCREENHEIGHT - 300), new Rectangle(10, SCREENHEIGHT - 290, SCREENWIDTH - 250 - 20, 280), SellerInventory, true, false, 255);
-                    DrawButton(MenuButtons.ReturnToGame, "[TAB] Return", new Rectangle(SCREENWIDTH - 250 - 300, SCREENHEIGHT - CHUNKSIZE, 280, 80), 255, false, false, -1f, -1, -1, null, InterfaceControlStyle.Old);
+                    DrawInventory(new Rectangle(30 + HalfSmallOfTotalLength, 100, HalfSmallOfTotalLength, SCREENHEIGHT - 300), new Rectangle(10, SCREENHEIGHT - 290, SCREENWIDTH - 250 - 20, 280), SellerInventory, true, false, 255);
+                    DrawButton(MenuButtons.ReturnToGame, "[TAB] Return", new Rectangle(SCREENWIDTH - 250 - 300, SCREENHEIGHT - 100, 280, 80), 255, false, false, -1f, -1, -1, null, InterfaceControlStyle.Old);
                 }
                 for (int i = 0; i < PopupStack.Count; i++)
                 {
@@ -193,7 +193,7 @@ namespace BrothersForeverNS
                         }
                         else
                         {
-                            DrawMinimap(new Rectangle(SCREENWIDTH - RIGHTBARSIZE + 10, 50, RIGHTBARSIZE - 20, RIGHTBARSIZE - 20), new Rectangle((int)Player.Location.X - 50, (int)Player.Location.Y - 50, CHUNKSIZE, CHUNKSIZE), MiniMapMode.Textural);
+                            DrawMinimap(new Rectangle(SCREENWIDTH - RIGHTBARSIZE + 10, 50, RIGHTBARSIZE - 20, RIGHTBARSIZE - 20), new Rectangle((int)Player.Location.X - 50, (int)Player.Location.Y - 50, 100, 100), MiniMapMode.Textural);
                         }
                     }
                     Rectangle XPbar = new Rectangle(SCREENWIDTH - RIGHTBARSIZE + 5 + 2, 300, RIGHTBARSIZE - 12, 50);
@@ -246,9 +246,9 @@ namespace BrothersForeverNS
                 if (TutorialTipEndsAt > DateTime.Now)
                 {
                     int BM = (int)BlackMigration;
-                    FillRectangle(new Rectangle(CHUNKSIZE, 40, SCREENWIDTH - 200, 40), Color.FromNonPremultiplied(BM, BM, BM, 255));
-                    DrawRectangle(new Rectangle(CHUNKSIZE, 40, SCREENWIDTH - 200, 40), Color.White, 2);
-                    DrawStringSimplified(TutorialText, new Rectangle(CHUNKSIZE, 40, SCREENWIDTH - 200, 40), Color.White, fontMedium, TextAlignment.Middle);
+                    FillRectangle(new Rectangle(100, 40, SCREENWIDTH - 200, 40), Color.FromNonPremultiplied(BM, BM, BM, 255));
+                    DrawRectangle(new Rectangle(100, 40, SCREENWIDTH - 200, 40), Color.White, 2);
+                    DrawStringSimplified(TutorialText, new Rectangle(100, 40, SCREENWIDTH - 200, 40), Color.White, fontMedium, TextAlignment.Middle);
                 }
             }
             else

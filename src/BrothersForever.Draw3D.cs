@@ -80,7 +80,7 @@ namespace BrothersForeverNS
                 h.AlphaDescending = true;
             }
             int alpha = (int)(255 * MathHelper.Clamp(h.Alpha, 0f, 1f));
-            Rectangle rect = new Rectangle(0, 100, SCREENWIDTH - RIGHTBARSIZE, CHUNKSIZE);
+            Rectangle rect = new Rectangle(0, 100, SCREENWIDTH - RIGHTBARSIZE, 100);
             DrawStringSimplified(h.Text, new Rectangle(rect.X + 2, rect.Y + 2, rect.Width, rect.Height), Color.FromNonPremultiplied(0, 0, 0, alpha), fontBig, TextAlignment.Top);
             DrawStringSimplified(h.Text, rect, Color.FromNonPremultiplied(255, 255, 255, alpha), fontBig, TextAlignment.Top);
         }

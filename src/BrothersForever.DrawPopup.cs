@@ -43,7 +43,7 @@ namespace BrothersForeverNS
                 Rectangle r = new Rectangle(windowSize.Width / 2 - 420, windowSize.Height / 2 - 160, 840, 320);
                 spriteBatch.Draw(imgDialogBackRiddle, r, colorWhite);
                 DrawStringSimplified(p.Text, new Rectangle(r.X + 10, r.Y + 90, r.Width - 20, 50), colorBlack, fontMedium, TextAlignment.Top);
-                DrawStringSimplified(ii("Solving this riddle will open the chest.", "Vyřešením této hádanky otevřete truhlu."), new Rectangle(r.X + 10, r.Y + 140, r.Width - 20, HEAVYCHUNKSIZE), colorBlack, fontDebug, TextAlignment.Top);
+                DrawStringSimplified(ii("Solving this riddle will open the chest.", "Vyřešením této hádanky otevřete truhlu."), new Rectangle(r.X + 10, r.Y + 140, r.Width - 20, 30), colorBlack, fontDebug, TextAlignment.Top);
 
                 DrawButton(MenuButtons.Popupbutton1, p.Buttons[0].Caption, new Rectangle(r.X + 60, r.Y + 170, 300, 40), alfaDialogs, false, false, -1, -1, -1, p, InterfaceControlStyle.BlueButton);
                 DrawButton(MenuButtons.Popupbutton2, p.Buttons[1].Caption, new Rectangle(r.X + 480, r.Y + 170, 300, 40), alfaDialogs, false, false, -1, -1, -1, p, InterfaceControlStyle.BlueButton);
@@ -55,7 +55,7 @@ namespace BrothersForeverNS
                 Rectangle r = new Rectangle(windowSize.Width / 2 - 420, windowSize.Height / 2 - 334, 840, 668);
                 spriteBatch.Draw(imgDialogBackBig, r, colorWhite);
                 DrawStringSimplified(p.Text, new Rectangle(r.X + 10, r.Y + 20, r.Width - 20, 50), colorBlack, fontMediumBold, TextAlignment.Top);
-                DrawStringSimplified(ii("Click on items to the left to sell them and on item to the right to purchase them.", "Klikněte na předměty vlevo a prodáte je, kliknutím na předměty vpravo je koupíte."), new Rectangle(r.X + 10, r.Y + 60, r.Width - 20, HEAVYCHUNKSIZE), colorBlack, fontDebug, TextAlignment.Top);
+                DrawStringSimplified(ii("Click on items to the left to sell them and on item to the right to purchase them.", "Klikněte na předměty vlevo a prodáte je, kliknutím na předměty vpravo je koupíte."), new Rectangle(r.X + 10, r.Y + 60, r.Width - 20, 30), colorBlack, fontDebug, TextAlignment.Top);
                 DrawStringSimplified(ii("Merchant buys", "Obchodník vykupuje"), new Rectangle(r.X + 10, r.Y + 80, (r.Width - 20) / 2, r.Height), colorBlack, fontMedium, TextAlignment.Top);
                 DrawStringSimplified(ii("Merchant sells", "Obchodník prodává"), new Rectangle(r.X + r.Width / 2 + 10, r.Y + 80, (r.Width - 20) / 2, r.Height), colorBlack, fontMedium, TextAlignment.Top);
                 DrawInventory(new Rectangle(r.X + 10, r.Y + 110, (r.Width - 40) / 2, 370), new Rectangle(r.X + 10, r.Y + 510, r.Width - 20, 140), Player.Inventory, false, true, alfaDialogs);
@@ -104,7 +104,7 @@ namespace BrothersForeverNS
                 progress = globalSettings.MusicVolume;
                 DrawButton(MenuButtons.MusicVolume, ii("Music volume", "Hlasitost hudby"), new Rectangle(r.X + 420, r.Y + 60, 300, 40), alfaDialogs, false, false, progress, -1, -1, p, InterfaceControlStyle.BlueSlider);
                 progress = globalSettings.SFXVolume;
-                DrawButton(MenuButtons.SFXVolume, ii("Sound effect volume", "Hlasitost zvukových efektů"), new Rectangle(r.X + 420, r.Y + CHUNKSIZE, 300, 40), alfaDialogs, false, false, progress, -1, -1, p, InterfaceControlStyle.BlueSlider);
+                DrawButton(MenuButtons.SFXVolume, ii("Sound effect volume", "Hlasitost zvukových efektů"), new Rectangle(r.X + 420, r.Y + 100, 300, 40), alfaDialogs, false, false, progress, -1, -1, p, InterfaceControlStyle.BlueSlider);
                 progress = globalSettings.VoiceVolume;
                 DrawButton(MenuButtons.VoiceVolume, ii("Voice volume", "Hlasitost hlasu"), new Rectangle(r.X + 420, r.Y + 140, 300, 40), alfaDialogs, false, false, progress, -1, -1, p, InterfaceControlStyle.BlueSlider);
                 progress = globalSettings.Sensitivity;
@@ -144,7 +144,7 @@ namespace BrothersForeverNS
                     {
                         text = sf.Name;
                     }
-                    DrawButton(MenuButtons.SaveSlot, text, new Rectangle(TX, r.Y + CHUNKSIZE + i * 50, 300, 40), alfaDialogs, false, false, -1, -1, i, p, InterfaceControlStyle.BlueButton);
+                    DrawButton(MenuButtons.SaveSlot, text, new Rectangle(TX, r.Y + 100 + i * 50, 300, 40), alfaDialogs, false, false, -1, -1, i, p, InterfaceControlStyle.BlueButton);
                 }
                 if (MouseOverButton == MenuButtons.SaveSlot)
                 {
@@ -183,13 +183,13 @@ namespace BrothersForeverNS
                 {
                     if (Player.XP >= Player.NewLevelXP)
                     {
-                        DrawButton(MenuButtons.LevelUp, ii("Level up", "Postoupit na vyšší úroveň") + Environment.NewLine + Environment.NewLine + ii("Click this giant button to gain ", "Klikněte na toto obří tlačítko a získáte ") + (Player.Level + 1) + ii(" growth points. In addition, you health will be replenished to maximum and you'll get some free gold and ammo.", " bodů růstu. Kromě toho se vaše zdraví doplní na maximum a dostanete nějaké zlaťáky a náboje navíc."), new Rectangle(ri.X + 50, ri.Y + 150, ri.Width - CHUNKSIZE, ri.Height - 350), alfaDialogs, false, false, -1, -1, -1, p, InterfaceControlStyle.GiantBlueButton);
+                        DrawButton(MenuButtons.LevelUp, ii("Level up", "Postoupit na vyšší úroveň") + Environment.NewLine + Environment.NewLine + ii("Click this giant button to gain ", "Klikněte na toto obří tlačítko a získáte ") + (Player.Level + 1) + ii(" growth points. In addition, you health will be replenished to maximum and you'll get some free gold and ammo.", " bodů růstu. Kromě toho se vaše zdraví doplní na maximum a dostanete nějaké zlaťáky a náboje navíc."), new Rectangle(ri.X + 50, ri.Y + 150, ri.Width - 100, ri.Height - 350), alfaDialogs, false, false, -1, -1, -1, p, InterfaceControlStyle.GiantBlueButton);
                     }
                     int position = 0;
                     spriteBatch.DrawString(fontMedium, ii("Growth points: ", "Body růstu: ") + Player.GrowthPoints, new Vector2(ri.X + 5, ri.Y + 5), colorBlack);
                     foreach (KeyValuePair<Skill, int> kvp in Player.SkillLevels)
                     {
-                        Rectangle sii = new Rectangle(ri.X + 5, ri.Y + 45 + position * (HEAVYCHUNKSIZE), ri.Width - 10, HEAVYCHUNKSIZE);
+                        Rectangle sii = new Rectangle(ri.X + 5, ri.Y + 45 + position * 30, ri.Width - 10, 30);
                         bool mouseOver = IsMouseOver(sii);
                         if (mouseOver) FillRectangle(sii, Color.FromNonPremultiplied(200, 200, 200, alfaDialogs));
                         DrawStringSimplified(Skill_GetName(kvp.Key), new Rectangle(sii.X + 5, sii.Y, sii.Width - 5, sii.Height), Color.FromNonPremultiplied(0, 0, 0, alfaDialogs), fontMedium, TextAlignment.Left);
@@ -206,7 +206,7 @@ namespace BrothersForeverNS
                 {
                     for (int i = 0; i < Player.Quests.Count; i++)
                     {
-                        Rectangle sii = new Rectangle(ri.X + 5, ri.Y + 5 + i * (HEAVYCHUNKSIZE), ri.Width - 10, HEAVYCHUNKSIZE);
+                        Rectangle sii = new Rectangle(ri.X + 5, ri.Y + 5 + i * 30, ri.Width - 10, 30);
                         Rectangle tii = new Rectangle(sii.X + 25, sii.Y, sii.Width - 25, sii.Height);
                         bool mouseOver = IsMouseOver(sii);
                         if (mouseOver) FillRectangle(sii, Color.FromNonPremultiplied(200, 200, 200, alfaDialogs));
@@ -233,7 +233,7 @@ namespace BrothersForeverNS
                 DrawStringSimplified(p.Text, new Rectangle(r.X + 10, r.Y + 20, r.Width - 20, 50), colorBlack, fontMediumBold, TextAlignment.Top);
                 spriteBatch.Draw(p.Picture, new Rectangle(r.X + 10, r.Y + 420, 200, 200), colorWhite);
                 DrawStringSimplified(ii("[TAB] end dialogue; [MOUSE] skip sentence/choose answer", "[TAB] ukončit rozhovor; [MYŠ] přeskočit větu/vybrat odpověď"), new Rectangle(r.X + 10, r.Y + 70, r.Width - 20, 50), colorBlack, fontDebug, TextAlignment.Top);
-                DrawStringSimplified(LastSubtitle, new Rectangle(r.X + 10, r.Y + CHUNKSIZE, r.Width - 20, 300), colorBlack, fontMedium, TextAlignment.TopLeft);
+                DrawStringSimplified(LastSubtitle, new Rectangle(r.X + 10, r.Y + 100, r.Width - 20, 300), colorBlack, fontMedium, TextAlignment.TopLeft);
                 if (VoiceQueue.Count == 0 && CurrentDialogue != null)
                 {
                     int howManyPossible = 0;
@@ -253,7 +253,7 @@ namespace BrothersForeverNS
                         howManyPossible++;
                     }
 
-                    int position = r.Y + r.Height - HEAVYCHUNKSIZE - 70 * howManyPossible;
+                    int position = r.Y + r.Height - 30 - 70 * howManyPossible;
 
                     int n = 1; // pocitadlo dostupnych odpovedi
                     for (int i = 0; i < CurrentDialogue.Options.Count; i++) // zkontroluj kazdou moznost a vykresli do okna volbu

@@ -398,8 +398,8 @@ namespace BrothersForeverNS
 			int YPos = rectTarget.Y;
 			foreach (ItemNum n in inventory.ItemNums)
 			{
-				Rectangle rect = new Rectangle(rectTarget.X, YPos, rectTarget.Width, HEAVYCHUNKSIZE);
-				Rectangle textRect = new Rectangle(rect.X + HEAVYCHUNKSIZE, rect.Y, rect.Width - HEAVYCHUNKSIZE, rect.Height);
+				Rectangle rect = new Rectangle(rectTarget.X, YPos, rectTarget.Width, 30);
+				Rectangle textRect = new Rectangle(rect.X + 30, rect.Y, rect.Width - 30, rect.Height);
 				Texture2D target = this.Texture2DFromTexture2DID(n.Item.Icon);
 				if (this.IsMouseOver(rect))
 				{
@@ -414,7 +414,7 @@ namespace BrothersForeverNS
 						n.Item.Description, new Rectangle(rectDetail.X + 132, rectDetail.Y, rectDetail.Width - 132, rectDetail.Height),
 						colB, this.fontMedium, TextAlignment.TopLeft);
 				}
-				spriteBatch.Draw(target, new Rectangle(rect.X + 2, rect.Y + 2, HEAVYCHUNKSIZE - 4, HEAVYCHUNKSIZE - 4), colW);
+				spriteBatch.Draw(target, new Rectangle(rect.X + 2, rect.Y + 2, 30 - 4, 30 - 4), colW);
 				string s = n.Count + "x " + n.Item.DisplayName;
 				if (isMerchants)
 				{
@@ -426,7 +426,7 @@ namespace BrothersForeverNS
 				}
 				this.DrawStringSimplified(s, textRect, colB, this.fontMedium, TextAlignment.Left);
 				this.DrawRectangle(rect, colB);
-				YPos += HEAVYCHUNKSIZE;
+				YPos += 30;
 			}
 		}
 
@@ -580,8 +580,8 @@ namespace BrothersForeverNS
 				for (int i = 0; i < this.Overheads.Count; i++)
 				{
 					Overhead o = this.Overheads[i];
-					this.DrawStringSimplified(o.Text, new Rectangle( 2, SCREENHEIGHT - 250 + (int) o.Y - 2, SCREENWIDTH - this.RIGHTBARSIZE, CHUNKSIZE), Color.Black, this.fontMediumBold, TextAlignment.Top);
-					this.DrawStringSimplified(o.Text, new Rectangle( 0, SCREENHEIGHT - 250 + (int) o.Y, SCREENWIDTH - this.RIGHTBARSIZE, CHUNKSIZE), o.Color, this.fontMediumBold, TextAlignment.Top);
+					this.DrawStringSimplified(o.Text, new Rectangle( 2, SCREENHEIGHT - 250 + (int) o.Y - 2, SCREENWIDTH - this.RIGHTBARSIZE, 100), Color.Black, this.fontMediumBold, TextAlignment.Top);
+					this.DrawStringSimplified(o.Text, new Rectangle( 0, SCREENHEIGHT - 250 + (int) o.Y, SCREENWIDTH - this.RIGHTBARSIZE, 100), o.Color, this.fontMediumBold, TextAlignment.Top);
 					o.Y += (elapsedSeconds * 20f);
 					if (o.Y >= 300)
 					{

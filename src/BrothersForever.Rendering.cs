@@ -145,7 +145,7 @@ namespace BrothersForeverNS
             ProcessMapFile(environ, @"./Data/Maps/Temple.xml");
             if (!environ.LoadedIntoMemory)
             {
-                Inventory chestContent = new Inventory(CHUNKSIZE);
+                Inventory chestContent = new Inventory(100);
                 chestContent.Items.Add(Item.SilverChalice);
                 chestContent.Recalc();
                 bool chaliceAvailable = true;

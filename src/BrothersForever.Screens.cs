@@ -196,8 +196,8 @@ namespace BrothersForeverNS
             if (CurrentScreen == Screen.Menu)
             {
                 spriteBatch.Draw(imgBlueBackground, fullscreenRect, color_white_alpha);
-                DrawStringSimplified(ii("STREAMSTEP Tech Demo", "STREAMSTEP Technické demo"), new Rectangle(HEAVYCHUNKSIZE, HEAVYCHUNKSIZE, SCREENWIDTH, 200), IsOptionsDisplayed ? color_white_alpha : color_black_alpha, fontBig);
-                DrawStringSimplified(ii("Thank you for taking the time to test this game.", "Děkujeme za čas strávený testováním této hry."), new Rectangle(HEAVYCHUNKSIZE, 80, SCREENWIDTH, 200), IsOptionsDisplayed ? color_white_alpha : color_black_alpha, fontMedium);
+                DrawStringSimplified(ii("STREAMSTEP Tech Demo", "STREAMSTEP Technické demo"), new Rectangle(30, 30, SCREENWIDTH, 200), IsOptionsDisplayed ? color_white_alpha : color_black_alpha, fontBig);
+                DrawStringSimplified(ii("Thank you for taking the time to test this game.", "Děkujeme za čas strávený testováním této hry."), new Rectangle(30, 80, SCREENWIDTH, 200), IsOptionsDisplayed ? color_white_alpha : color_black_alpha, fontMedium);
 
                 DrawButton(MenuButtons.StartNewGame, ii("New Game", "Nová hra"), new Rectangle(SCREENWIDTH - 300 - 10, 400, 300, 40), alpha255, false, false, -1f, -1, -1, null, InterfaceControlStyle.BlueButton);
                 DrawButton(MenuButtons.LoadGame, ii("Load game", "Nahrát hru"), new Rectangle(SCREENWIDTH - 300 - 10, 450, 300, 40), alpha255, false, false, -1f, -1, -1, null, InterfaceControlStyle.BlueButton);
@@ -207,11 +207,11 @@ namespace BrothersForeverNS
             if (CurrentScreen == Screen.LoadingGame)
             {
                 spriteBatch.Draw(imgBlueBackground, fullscreenRect, color_white_alpha);
-                DrawStringSimplified("Tip" + Environment.NewLine + Environment.NewLine + CurrentTip, new Rectangle(CHUNKSIZE, 580, SCREENWIDTH - 200, 300), color_black_alpha, fontMedium);
-                FillRectangle(new Rectangle(CHUNKSIZE, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), Color.FromNonPremultiplied((int)Color.Gray.R, (int)Color.Gray.G, (int)Color.Gray.B, alpha255));
-                FillRectangle(new Rectangle(CHUNKSIZE, SCREENHEIGHT - 70, (int)((SCREENWIDTH - 200) * LoadingPercentage / 100f), 50), LoadingPercentage >= 99.0f ? Color.FromNonPremultiplied((int)Color.Lime.R, (int)Color.Lime.G, (int)Color.Lime.B, alpha255) : Color.FromNonPremultiplied((int)Color.Aqua.R, (int)Color.Aqua.G, (int)Color.Aqua.B, alpha255));
-                DrawRectangle(new Rectangle(CHUNKSIZE, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), color_black_alpha, 1);
-                DrawStringSimplified(LoadingPercentage >= 99.0f ? ii("Press any key or left-click to continue", "Stiskněte libovolnou klávesu nebo levé tlačítko myši pro pokračování") : (ii("Loading ", "Nahrávám ") + LoadingText + "..."), new Rectangle(CHUNKSIZE, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), color_black_alpha, fontMedium, TextAlignment.Middle);
+                DrawStringSimplified("Tip" + Environment.NewLine + Environment.NewLine + CurrentTip, new Rectangle(100, 580, SCREENWIDTH - 200, 300), color_black_alpha, fontMedium);
+                FillRectangle(new Rectangle(100, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), Color.FromNonPremultiplied((int)Color.Gray.R, (int)Color.Gray.G, (int)Color.Gray.B, alpha255));
+                FillRectangle(new Rectangle(100, SCREENHEIGHT - 70, (int)((SCREENWIDTH - 200) * LoadingPercentage / 100f), 50), LoadingPercentage >= 99.0f ? Color.FromNonPremultiplied((int)Color.Lime.R, (int)Color.Lime.G, (int)Color.Lime.B, alpha255) : Color.FromNonPremultiplied((int)Color.Aqua.R, (int)Color.Aqua.G, (int)Color.Aqua.B, alpha255));
+                DrawRectangle(new Rectangle(100, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), color_black_alpha, 1);
+                DrawStringSimplified(LoadingPercentage >= 99.0f ? ii("Press any key or left-click to continue", "Stiskněte libovolnou klávesu nebo levé tlačítko myši pro pokračování") : (ii("Loading ", "Nahrávám ") + LoadingText + "..."), new Rectangle(100, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), color_black_alpha, fontMedium, TextAlignment.Middle);
             }
 
             //logo and intro splashes

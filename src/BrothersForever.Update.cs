@@ -419,7 +419,7 @@ namespace BrothersForeverNS
 
             if (CurrentScreen == Screen.Level)
             {
-                if (!QualityChangeOffered && LastFPS < HEAVYCHUNKSIZE && TutorialTipEndsAt < DateTime.Now)
+                if (!QualityChangeOffered && LastFPS < 30 && TutorialTipEndsAt < DateTime.Now)
                 {
                     if (globalSettings.VideoLevel > 0)
                     {
