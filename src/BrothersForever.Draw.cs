@@ -185,7 +185,7 @@ namespace BrothersForeverNS
                     spriteBatch.Draw(imgSidebar, new Rectangle(SCREENWIDTH - RIGHTBARSIZE, 40, RIGHTBARSIZE, SCREENHEIGHT - 40), Color.White);
                     spriteBatch.Draw(imgButtonUnclicked, new Rectangle(SCREENWIDTH - 300, 0, 300, 40), Color.White);
                     spriteBatch.DrawString(fontMedium, ii("[F2] Submit feedback", "[F2] Poslat zpětnou vazbu"), new Vector2(SCREENWIDTH - 300 + 20, 7), Color.Black);
-                    if (globalSettings.VideoLevel == 2)
+                    if (globalSettings.VideoLevel == VIDEOLEVEL_HIGH)
                     {
                         if (CurrentEnvironment.Indoors)
                         {

@@ -109,11 +109,11 @@ namespace BrothersForeverNS
                 DrawButton(MenuButtons.VoiceVolume, ii("Voice volume", "Hlasitost hlasu"), new Rectangle(r.X + 420, r.Y + 140, 300, 40), alfaDialogs, false, false, progress, -1, -1, p, InterfaceControlStyle.BlueSlider);
                 progress = globalSettings.Sensitivity;
                 DrawButton(MenuButtons.SensitivitySlider, ii("Mouse sensitivity", "Senzitivita myši"), new Rectangle(r.X + 420, r.Y + 210, 300, 40), alfaDialogs, false, false, progress, -1, -1, p, InterfaceControlStyle.BlueSlider);
-                progress = 2;
+                progress = VIDEOLEVEL_HIGH;
                 DrawButton(MenuButtons.VideoSlider, ii("Video: High quality", "Obraz: Vysoká kvalita"), new Rectangle(r.X + 420, r.Y + 250, 300, 25), alfaDialogs, false, globalSettings.VideoLevel == (int)progress, progress, -1, -1, p, InterfaceControlStyle.BlueRadioButton);
-                progress = 1;
+                progress = VIDEOLEVEL_NORMAL;
                 DrawButton(MenuButtons.VideoSlider, ii("Video: Medium quality", "Obraz: Střední kvalita"), new Rectangle(r.X + 420, r.Y + 275, 300, 25), alfaDialogs, false, globalSettings.VideoLevel == (int)progress, progress, -1, -1, p, InterfaceControlStyle.BlueRadioButton);
-                progress = 0;
+                progress = VIDEOLEVEL_LOW;
                 DrawButton(MenuButtons.VideoSlider, ii("Video: Low quality", "Obraz: Nízká kvalita"), new Rectangle(r.X + 420, r.Y + 300, 300, 25), alfaDialogs, false, globalSettings.VideoLevel == (int)progress, progress, -1, -1, p, InterfaceControlStyle.BlueRadioButton);
                 DrawButton(MenuButtons.FullscreenMode, ii("Fullscreen mode", "Na celou obrazovku"), new Rectangle(r.X + 420, r.Y + 325, 300, 40), alfaDialogs, false, globalSettings.FullScreen, -1, -1, -1, p, InterfaceControlStyle.BlueCheckbox);
                 progress = (int)HlaskyFrequencies.None_Level1;

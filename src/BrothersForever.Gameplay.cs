@@ -16,7 +16,7 @@ namespace BrothersForeverNS
 	{
 		private void PeriodicLevelUpdates()
 		{
-			if (globalSettings.VideoLevel == 2)
+			if (globalSettings.VideoLevel == VIDEOLEVEL_HIGH)
 			{
 				effect.LightingEnabled = true;
 			}

@@ -375,7 +375,7 @@ namespace BrothersForeverNS
                         }
                         if (o.Type == ObstacleType.House)
                         {
-                            if ((o.Name == "Exit") || globalSettings.VideoLevel == 0)
+                            if ((o.Name == "Exit") || globalSettings.VideoLevel == VIDEOLEVEL_LOW)
                             {
                                 Matrix transformation = Matrix.CreateScale(o.Size.X, 5.0f, o.Size.Y) * Matrix.CreateTranslation((o.Location.X + (o.Size.X / 2)) * TILESIZE3D, (o.BasicAltitude + o.ModelYAdditionalTranslation + 2.5f) * TILESIZE3D, (o.Location.Y + (o.Size.Y / 2)) * TILESIZE3D); //$heavy
                                 effect.Texture = o.Icon;

@@ -146,7 +146,7 @@ namespace BrothersForeverNS
                 DrawButton(MenuButtons.SFXVolume, ("Hlasitost zvuků"), new Rectangle((int)(bluerectangle.X + 350 + 20), (int)(bluerectangle.Y + 20 + 120), 300, 60), 255, true, false, Slider3);
                 float Slider4 = globalSettings.Sensitivity;
                 DrawButton(MenuButtons.SensitivitySlider, ("Senzitivita myši"), new Rectangle((int)(bluerectangle.X + 10), (int)(bluerectangle.Y + 20 + 275), 350, 60), 255, true, false, Slider4);
-                float Slider5 = globalSettings.VideoLevel == 0 ? 0.0F : globalSettings.VideoLevel == 1 ? 0.5F : 1.0F; 
+                float Slider5 = globalSettings.VideoLevel == VIDEOLEVEL_LOW ? 0.0F : globalSettings.VideoLevel == VIDEOLEVEL_NORMAL ? 0.5F : 1.0F; 
                 DrawButton(MenuButtons.VideoSlider, ("Kvalita obrazu"), new Rectangle((int)(bluerectangle.X + 10), (int)(bluerectangle.Y + 20 + 335), 350, 60), 255, true, false, Slider5);
                 spriteBatch.DrawString(fontDebug, ("Povídavost hlavní postavy:"), new Vector2(bluerectangle.X + 370 + 15, bluerectangle.Y + 207), Color.White);
 

@@ -148,13 +148,13 @@ namespace BrothersForeverNS
             // QUALITY TURN UP/DOWN
             if (clicked(Keys.Home))
             {
-                if (globalSettings.VideoLevel < 2)
+                if (globalSettings.VideoLevel < VIDEOLEVEL_HIGH)
                     globalSettings.VideoLevel += 1;
                 Save(settingsFilename, globalSettings);
             }
             if (clicked(Keys.End))
             {
-                if (globalSettings.VideoLevel > 0)
+                if (globalSettings.VideoLevel > VIDEOLEVEL_LOW)
                     globalSettings.VideoLevel -= 1;
                 Save(settingsFilename, globalSettings);
             }
@@ -421,7 +421,7 @@ namespace BrothersForeverNS
             {
                 if (!QualityChangeOffered && LastFPS < 30 && TutorialTipEndsAt < DateTime.Now)
                 {
-                    if (globalSettings.VideoLevel > 0)
+                    if (globalSettings.VideoLevel > VIDEOLEVEL_LOW)
                     {
                         QualityChangeOffered = true;
                         TutorialShowHelp(ii("[End] Lower video quality and thereby increase the game speed", "[End] Snížit video kvalitu a tím zrychlit hru"));
@@ -1226,7 +1226,7 @@ namespace BrothersForeverNS
                     case MenuButtons.SensitivitySlider: globalSettings.Sensitivity = MouseOverSlide;
                         Save(settingsFilename, globalSettings);
                         break;
-                    case MenuButtons.VideoSlider: globalSettings.VideoLevel = (MouseOverSlide < 0.1f) ? 0 : (MouseOverSlide > 0.9f) ? 2 : 1;
+                    case MenuButtons.VideoSlider: globalSettings.VideoLevel = (MouseOverSlide < 0.1f) ? VIDEOLEVEL_LOW : (MouseOverSlide > 0.9f) ? VIDEOLEVEL_HIGH : VIDEOLEVEL_NORMAL;
                         Save(settingsFilename, globalSettings);
                         break;
                 }
