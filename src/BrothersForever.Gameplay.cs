@@ -51,23 +51,22 @@ namespace BrothersForeverNS
 				}
 			}
 		}
-		private bool IsInAgent(Vector2 position, float y, Agent monster)
+		private bool IsInAgent(Vector2 position, float y, Agent agent)
 		{
-			Vector2 monsterPoint = monster.Location;
-			if ((position - monsterPoint).LengthSquared() <= 0.25f)
+			if ((position - agent.Location).LengthSquared() <= 0.25f)
 			{
-                if (y >= monster.BasicAltitude - 0.5f && y <= monster.BasicAltitude + monster.Height + 0.5f)
+                if (y >= agent.BasicAltitude - 0.5f && y <= agent.BasicAltitude + agent.Height + 0.5f)
 				{
 					return true;
 				} else return false;
 			} else return false;
 		}
 
-		private bool IsBlocked(Vector2 yTarget, bool limited = false, bool isProjectile = false , float atheight = 0f, Vector2? currentloc = null)
+		private bool IsBlocked(Vector2 target, bool limited = false, bool isProjectile = false , float atheight = 0f, Vector2? currentloc = null)
 		{
 			List<ICollidable> relevants = new List<ICollidable>();
-			int tix = (int)yTarget.X;
-			int tiy = (int)yTarget.Y;
+			int tix = (int)target.X;
+			int tiy = (int)target.Y;
 			if (this.Map.Exists(tix, tiy) == false)
 			{
 				return true;
@@ -80,13 +79,13 @@ namespace BrothersForeverNS
 			{
 				if (currentloc != null)
 				{
-					Vector2 zchk = currentloc.Value;
-					int xix = (int)zchk.X;
-					int xiy = (int)zchk.Y;
-					if (this.Map.Exists(xix, xiy))
+					Vector2 current = currentloc.Value;
+					int cix = (int)current.X;
+					int ciy = (int)current.Y;
+					if (this.Map.Exists(cix, ciy))
 					{
-						float db = this.Map.Policka[tix, tiy].TrueZ - this.Map.Policka[xix, xiy].TrueZ;
-						if (db > 2.0f) return true;
+						float climb = this.Map.Policka[tix, tiy].TrueZ - this.Map.Policka[cix, ciy].TrueZ;
+						if (climb > 2.0f) return true;
 					}
 					else this.Overhead("ERR", Color.Yellow);
 				}
@@ -103,7 +102,7 @@ namespace BrothersForeverNS
 			if (limited) lsize = this.LIMITED_BOUNDING_SIZE;
 			foreach (ICollidable o in relevants)
 			{
-				if (this.IsInRectangle(yTarget.X, yTarget.Y, o.Location.X - lsize, o.Location.Y - lsize, o.Size.X + 2 * lsize, o.Size.Y + 2 * lsize))
+				if (this.IsInRectangle(target.X, target.Y, o.Location.X - lsize, o.Location.Y - lsize, o.Size.X + 2 * lsize, o.Size.Y + 2 * lsize))
 				{
 					if (isProjectile)
 					{
@@ -167,8 +166,8 @@ namespace BrothersForeverNS
 			}
 			if (o.SpaceOffersDungeon && this.CurrentDialogue == null && !this.TradingWindowOpen)
 			{
-				Environ eee = Environs[Environ.FromString(o.EnvironmentDungeonEntranceName)];
-				NewPopup(new Popup(PopupType.Confirm, ii("Do you wish to enter ", "Přejete si přejít do ") + eee.DisplayNameGenitive + "?", eee.Icon, "ENTER", o.EnvironmentDungeonEntranceName, ii("Enter ", "Přejít do ") + eee.DisplayNameGenitive, "Ne"));
+				Environ dungeon = Environs[Environ.FromString(o.EnvironmentDungeonEntranceName)];
+				NewPopup(new Popup(PopupType.Confirm, ii("Do you wish to enter ", "Přejete si přejít do ") + dungeon.DisplayNameGenitive + "?", dungeon.Icon, "ENTER", o.EnvironmentDungeonEntranceName, ii("Enter ", "Přejít do ") + dungeon.DisplayNameGenitive, "Ne"));
 			}
 		}
 
@@ -344,9 +343,9 @@ namespace BrothersForeverNS
 		#endregion
 		public void LootBody(Inventory inv)
 		{
-			int hlpg = inv.Gold;
+			int gold = inv.Gold;
 			Player.Gold += inv.Gold;
-			this.Overhead("+ " + hlpg, Color.Yellow);
+			this.Overhead("+ " + gold, Color.Yellow);
 		}
 
 		public void GrantPlayerItem(Item i)
@@ -560,9 +559,9 @@ namespace BrothersForeverNS
 		}
 
 
-		private void Overhead(string p, Color color)
+		private void Overhead(string text, Color color)
 		{
-			this.Overheads.Add(new Overhead(p, color, 6.0f));
+			this.Overheads.Add(new Overhead(text, color, 6.0f));
 			if (this.Overheads.Count > 1)
 			{
 				for (int i = this.Overheads.Count - 2; i >= 0; i--)
@@ -659,31 +658,31 @@ namespace BrothersForeverNS
 		
 		public void InternetParseResponse()
 		{
-			string server="";
+			string response="";
 			this.IRP_YourPosition = 0;
 			this.IRP_YourTimePosition = 0;
 			this.IRP_GoldResults = new List<ResultLine>();
 			this.IRP_TimeResults = new List<ResultLine>();
 			lock (this.MutexInternet)
 			{
-				server = this.ResponseHighScore;
+				response = this.ResponseHighScore;
 			}
 			try
 			{
-				string[] thirds = server.Split(new string[]{"***"},StringSplitOptions.None);
+				string[] thirds = response.Split(new string[]{"***"},StringSplitOptions.None);
 				string[] goldLines = thirds[0].Split(new string[] { ";;" }, StringSplitOptions.RemoveEmptyEntries);
-				string[] partz;
+				string[] goldParts;
 				foreach (string s in goldLines)
 				{
-					partz = s.Split(new string[] { "::" }, StringSplitOptions.None);
-					this.IRP_GoldResults.Add(new ResultLine(partz[0], partz[1], partz[2]));
+					goldParts = s.Split(new string[] { "::" }, StringSplitOptions.None);
+					this.IRP_GoldResults.Add(new ResultLine(goldParts[0], goldParts[1], goldParts[2]));
 				}
 				string[] timeLines = thirds[1].Split(new string[] { ";;" }, StringSplitOptions.RemoveEmptyEntries);
-				string[] poszi;
+				string[] timeParts;
 				foreach (string s in timeLines)
 				{
-					poszi = s.Split(new string[] { "::" }, StringSplitOptions.None);
-					this.IRP_TimeResults.Add(new ResultLine(poszi[0], poszi[1], poszi[2]));
+					timeParts = s.Split(new string[] { "::" }, StringSplitOptions.None);
+					this.IRP_TimeResults.Add(new ResultLine(timeParts[0], timeParts[1], timeParts[2]));
 				}
 				string[] posLines = thirds[2].Split(new string[] { ";;" }, StringSplitOptions.None);
 				IRP_YourPosition = int.Parse(posLines[0]);
@@ -718,31 +717,31 @@ namespace BrothersForeverNS
 		{
 
 			string LevelID;
-			string Gra, Sec;
+			string gold, seconds;
 			lock (this.MutexInternet)
 			{
 				LevelID = this.InternetLevelID;
-				Gra = this.InternetGold.ToString();
-				Sec = this.InternetSeconds.ToString();
+				gold = this.InternetGold.ToString();
+				seconds = this.InternetSeconds.ToString();
 			}
 
-			string repl = Internet("action=GETHIGHSCORE&level=" + LevelID + "&gold=" + Gra + "&time=" + Sec);
+			string response = Internet("action=GETHIGHSCORE&level=" + LevelID + "&gold=" + gold + "&time=" + seconds);
 			
 			lock (this.MutexInternet)
 			{
-				this.ResponseHighScore = repl;
+				this.ResponseHighScore = response;
 			}
 		}
 
 		public void EquatecSend()
 		{
-			string LevelID = "";
+			string log = "";
 			lock (this.MutexInternet)
 			{
-				LevelID = this.InternetEqatecLog;
+				log = this.InternetEqatecLog;
 				this.InternetEqatecLog = "";
 			}
-			Internet("action=EQUATEC&log=" + LevelID);
+			Internet("action=EQUATEC&log=" + log);
 		}
 
 		public void SendFeedback()
@@ -757,24 +756,24 @@ namespace BrothersForeverNS
 
 		public void SendOwnResult()
 		{
-			string name, Gra, Sec, LevelID;
+			string name, gold, seconds, LevelID;
 			lock (this.MutexInternet)
 			{
 				LevelID = this.InternetLevelID;
 				name = this.InternetName;
-				Gra = this.InternetGold.ToString();
-				Sec = this.InternetSeconds.ToString();
+				gold = this.InternetGold.ToString();
+				seconds = this.InternetSeconds.ToString();
 			}
-			Internet("action=UPLOADRESULT&level=" + LevelID + "&name=" + Uri.EscapeDataString(name ?? "") + "&gold=" + Gra + "&time=" + Sec);
+			Internet("action=UPLOADRESULT&level=" + LevelID + "&name=" + Uri.EscapeDataString(name ?? "") + "&gold=" + gold + "&time=" + seconds);
 			
 		}
 
-		public string Internet(string parames)
+		public string Internet(string query)
 		{
 			try
 			{
 				WebClient client = new WebClient();
-				string response = client.DownloadString("http://highscores.example/control.php?" + parames);
+				string response = client.DownloadString("http://highscores.example/control.php?" + query);
 
 				return response;
 			}

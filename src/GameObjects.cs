@@ -91,8 +91,8 @@ namespace BrothersForeverNS
         public static XElement Serialize(string nodename, string text)
         {
             XElement element = new XElement(nodename);
-            XText text2 = new XText(text);
-            element.Add(text2);
+            XText node = new XText(text);
+            element.Add(node);
             return element;
         }
         private static XElement Serialize(string nodename, Skill skill, int skillvalue)
@@ -226,11 +226,10 @@ namespace BrothersForeverNS
                 return null;
             }
             Savedinventory result = new Savedinventory();
-            int gold = Convert.ToInt32(element.Descendants("Gold").First().Value);
-            result.Gold = gold;
+            result.Gold = Convert.ToInt32(element.Descendants("Gold").First().Value);
             foreach (XElement elem in element.Descendants("Item"))
             {
-                result.Items.Add(elem.Value.ToString());
+                result.Items.Add(elem.Value);
             }
             return result;
         }
@@ -284,9 +283,9 @@ namespace BrothersForeverNS
                         savefile.OneTimes.Add(elem.Value);
                         break;
                     case "DeadMonster":
-                        string envmys = elem.Descendants("Environment").First().Value;
-                        int ideszr = Convert.ToInt32(elem.Descendants("ID").First().Value);
-                        savefile.DeadInactiveMonsters.Add(new Savedmonsterdeath(ideszr, envmys));
+                        string deadEnv = elem.Descendants("Environment").First().Value;
+                        int deadID = Convert.ToInt32(elem.Descendants("ID").First().Value);
+                        savefile.DeadInactiveMonsters.Add(new Savedmonsterdeath(deadID, deadEnv));
                         break;
                     case "Monster":
                         int idnepritele = Convert.ToInt32(elem.Descendants("ID").First().Value);
@@ -464,37 +463,32 @@ namespace BrothersForeverNS
         {
             get
             {
-                Item item = new Item("Ammo Kit");
-                return item;
+                return new Item("Ammo Kit");
             }
         }
         public static Item HealthKit
         {
             get
             {
-                Item item = new Item("Health Kit");
-                return item;
+                return new Item("Health Kit");
             }
         }
         public static Item Goldfish
         {
             get
             {
-                Item item = new Item("Goldfish");
-                return item;
+                return new Item("Goldfish");
             }
         }
         public static Item AntiqueTrinket(int plusvalue)
         {
-            Item item = new Item("Antique Item +" + plusvalue);
-            return item;
+            return new Item("Antique Item +" + plusvalue);
         }
         public static Item SilverChalice
         {
             get
             {
-                Item item = new Item("Silver Chalice");
-                return item;
+                return new Item("Silver Chalice");
             }
         }
     }
