@@ -28,10 +28,10 @@ namespace BrothersForeverNS
                 spriteBatch.Begin();
                 if (DrawMode == DrawMode.D2 || DrawMode == DrawMode.DallD)
                 {
-                    int A = 255;
-                    if (DrawMode == DrawMode.DallD) A = 100;
-                    int zoomX = (int)(SCREENWIDTH / TILESIZE);
-                    int zoomY = (int)(SCREENHEIGHT / TILESIZE);
+                    int alpha = 255;
+                    if (DrawMode == DrawMode.DallD) alpha = 100;
+                    int zoomX = SCREENWIDTH / TILESIZE;
+                    int zoomY = SCREENHEIGHT / TILESIZE;
                     int firstX = Math.Max((int)Player.Location.X - zoomX / 2 - 1, 0);
                     int firstY = Math.Max((int)Player.Location.Y - zoomY / 2 - 1, 0);
                     int lastX = Math.Min(firstX + zoomX + 2, Map.Width);
@@ -40,25 +40,25 @@ namespace BrothersForeverNS
                     {
                         for (int y = firstY; y < lastY; y++)
                         {
-                            spriteBatch.Draw(imgTerrainTexture, new Rectangle((int)(x * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE), (int)(y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE), TILESIZE, TILESIZE), Rectangle2DFromTextureID(Map.Policka[x, y].TextureID), Color.FromNonPremultiplied(255, 255, 255, A));
-                            DrawStringSimplified(Map.Policka[x, y].Z.ToString(), new Rectangle((int)(x * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE), (int)(y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE), TILESIZE, TILESIZE), Color.FromNonPremultiplied(0, 0, 0, A), fontMedium, TextAlignment.Middle);
+                            spriteBatch.Draw(imgTerrainTexture, new Rectangle((int)(x * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE), (int)(y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE), TILESIZE, TILESIZE), Rectangle2DFromTextureID(Map.Policka[x, y].TextureID), Color.FromNonPremultiplied(255, 255, 255, alpha));
+                            DrawStringSimplified(Map.Policka[x, y].Z.ToString(), new Rectangle((int)(x * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE), (int)(y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE), TILESIZE, TILESIZE), Color.FromNonPremultiplied(0, 0, 0, alpha), fontMedium, TextAlignment.Middle);
                         }
                     }
                     foreach (Obstacle O in Obstacles)
                     {
-                        spriteBatch.Draw(O.Type == ObstacleType.Door ? textureDoor : O.Icon, new Rectangle((int)(O.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE), (int)(O.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE), (int)(O.Size.X * TILESIZE), (int)(O.Size.Y * TILESIZE)), Color.FromNonPremultiplied(255, 255, 255, O.Type == ObstacleType.Corpse ? (int)(A * 0.5f) : A));
+                        spriteBatch.Draw(O.Type == ObstacleType.Door ? textureDoor : O.Icon, new Rectangle((int)(O.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE), (int)(O.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE), (int)(O.Size.X * TILESIZE), (int)(O.Size.Y * TILESIZE)), Color.FromNonPremultiplied(255, 255, 255, O.Type == ObstacleType.Corpse ? (int)(alpha * 0.5f) : alpha));
                     }
                     foreach (Monster M in Monsters)
                     {
-                        spriteBatch.Draw(M.Texture, new Rectangle((int)(M.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE - TILESIZE / 2), (int)(M.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE - TILESIZE / 2), TILESIZE, TILESIZE), Color.FromNonPremultiplied(255, 255, 255, A));
+                        spriteBatch.Draw(M.Texture, new Rectangle((int)(M.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE - TILESIZE / 2), (int)(M.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE - TILESIZE / 2), TILESIZE, TILESIZE), Color.FromNonPremultiplied(255, 255, 255, alpha));
                         FillRectangle(new Rectangle((int)(M.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE - TILESIZE / 2), (int)(M.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE - TILESIZE / 2) - 7, TILESIZE, 7), Color.Gray);
                         FillRectangle(new Rectangle((int)(M.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE - TILESIZE / 2), (int)(M.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE - TILESIZE / 2) - 7, (int)(TILESIZE * M.HP / M.MaxHP), 7), M.Alert ? Color.Red : Color.Yellow);
                     }
                     foreach (Projectile P in Projectiles)
                     {
-                        FillRectangle(new Rectangle((int)(P.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE) - 2, (int)(P.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE) - 2, 4, 4), Color.FromNonPremultiplied(P.Enemy ? 0 : 255, 0, P.Enemy ? 255 : 0, A));
+                        FillRectangle(new Rectangle((int)(P.Location.X * TILESIZE + SCREENWIDTH / 2 - Player.Location.X * TILESIZE) - 2, (int)(P.Location.Y * TILESIZE + SCREENHEIGHT / 2 - Player.Location.Y * TILESIZE) - 2, 4, 4), Color.FromNonPremultiplied(P.Enemy ? 0 : 255, 0, P.Enemy ? 255 : 0, alpha));
                     }
-                    spriteBatch.Draw(imgPlayer2D, CenterScreen, null, Color.FromNonPremultiplied(255, 255, 255, A), (float)Math.Atan2(Player.Heading.Y, Player.Heading.X), new Vector2(imgPlayer2D.Width / 2, imgPlayer2D.Height / 2), 1, SpriteEffects.None, 0);
+                    spriteBatch.Draw(imgPlayer2D, CenterScreen, null, Color.FromNonPremultiplied(255, 255, 255, alpha), (float)Math.Atan2(Player.Heading.Y, Player.Heading.X), new Vector2(imgPlayer2D.Width / 2, imgPlayer2D.Height / 2), 1, SpriteEffects.None, 0);
                 }
                 FillRectangle(new Rectangle(SCREENWIDTH / 2 - 5, SCREENHEIGHT / 2 - 1, 10, 2), Color.White);
                 FillRectangle(new Rectangle(SCREENWIDTH / 2 - 1, SCREENHEIGHT / 2 - 5, 2, 10), Color.White);
@@ -206,8 +206,8 @@ namespace BrothersForeverNS
                     {
                         spriteBatch.Draw(imgBarBlue, new Rectangle(XPbar.X, XPbar.Y, Math.Min(XPbar.Width, (int)(XPbar.Width * Player.XP / Player.NewLevelXP)), XPbar.Height), Color.White);
                     }
-                    string XPstring = Player.XP >= Player.NewLevelXP ? ii("[TAB] Level Up", "[TAB] Úroveň +1") : ii("Level ", "Úroveň ") + Player.Level;
-                    DrawStringSimplified(XPstring, XPbar, Player.XP >= Player.NewLevelXP ? Color.White : Color.Black, Player.XP >= Player.NewLevelXP ? fontSmall : fontMedium, TextAlignment.Middle);
+                    string barText = Player.XP >= Player.NewLevelXP ? ii("[TAB] Level Up", "[TAB] Úroveň +1") : ii("Level ", "Úroveň ") + Player.Level;
+                    DrawStringSimplified(barText, XPbar, Player.XP >= Player.NewLevelXP ? Color.White : Color.Black, Player.XP >= Player.NewLevelXP ? fontSmall : fontMedium, TextAlignment.Middle);
                     DrawStringSimplified(techDemoText, new Rectangle(SCREENWIDTH - RIGHTBARSIZE + 5, 360, RIGHTBARSIZE - 10, 500), Color.Black, fontDebug);
                     spriteBatch.Draw(Texture2DFromTexture2DID(Player.EquippedWeapon.Icon), new Rectangle(SCREENWIDTH - RIGHTBARSIZE + 7, SCREENHEIGHT - imgAmmoBar.Height - 25, 25, 25), Color.White);
                     spriteBatch.DrawString(fontSmall, Player.EquippedWeapon.DisplayName, new Vector2(SCREENWIDTH - RIGHTBARSIZE + 35, SCREENHEIGHT - imgAmmoBar.Height - 24), Color.Black);
@@ -223,8 +223,8 @@ namespace BrothersForeverNS
                         spriteBatch.Draw(imgBarGreen, new Rectangle(HPrect.X, HPrect.Y, (int)(HPrect.Width * Player.HP / Player.MaxHP), HPrect.Height), HPcolour);
                     else
                         spriteBatch.Draw(imgBarRed, new Rectangle(HPrect.X, HPrect.Y, (int)(HPrect.Width * Player.HP / Player.MaxHP), HPrect.Height), HPcolour);
-                    XPstring = (Player.HP == Player.MaxHP ? Player.HP.ToString() : Player.HP.ToString("F2")) + " HP" + (Regenerating ? ii(" (regenerating)", " (regeneruji)") : "");
-                    DrawStringSimplified(XPstring, HPrect, Color.Black, fontDebug, TextAlignment.Middle);
+                    barText = (Player.HP == Player.MaxHP ? Player.HP.ToString() : Player.HP.ToString("F2")) + " HP" + (Regenerating ? ii(" (regenerating)", " (regeneruji)") : "");
+                    DrawStringSimplified(barText, HPrect, Color.Black, fontDebug, TextAlignment.Middle);
                     spriteBatch.Draw(imgAmmoBar, new Rectangle(SCREENWIDTH - imgAmmoBar.Width, SCREENHEIGHT - imgAmmoBar.Height, imgAmmoBar.Width, imgAmmoBar.Height), Color.White);
                     Color AmmoColour = Player.Ammo == 0 ? Color.Red : Player.Ammo > Player.CriticalAmmoLevel ? Color.Gray : Color.Yellow;
                     spriteBatch.DrawString(fontAmmoBig, Player.Ammo.ToString(), new Vector2(SCREENWIDTH - imgAmmoBar.Width + 37 - 1, SCREENHEIGHT - imgAmmoBar.Height + 13 - 1), Color.Black);
@@ -275,10 +275,10 @@ namespace BrothersForeverNS
             * Matrix.CreateTranslation(new Vector3((float)(TILESIZE3D * (x + .5)), (float)(TILESIZE3D * (0.9 + overy)), (float)(TILESIZE3D * (y + .5))));
             return transformation;
         }
-        void DrawBox(Matrix transformation, VertexBuffer vertexBuffer, IndexBuffer indexBuffer, Texture2D textureProjectile)
+        void DrawBox(Matrix transformation, VertexBuffer vertexBuffer, IndexBuffer indexBuffer, Texture2D texture)
         {
             effect.World = transformation;
-            effect.Texture = textureProjectile;
+            effect.Texture = texture;
             effect.CurrentTechnique.Passes[0].Apply();
             GraphicsDevice.SetVertexBuffer(vertexBuffer);
             GraphicsDevice.Indices = indexBuffer;

@@ -23,11 +23,11 @@ namespace BrothersForeverNS
         {
             float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            if (DateTime.Now > this.nextUPSCheckIn)
+            if (DateTime.Now > nextUPSCheckIn)
             {
-                this.nextUPSCheckIn = DateTime.Now.AddSeconds(1);
+                nextUPSCheckIn = DateTime.Now.AddSeconds(1);
 
-                this.FPSUPSString = "FPS: " + FPS + "; UPS: " + UPS;
+                FPSUPSString = "FPS: " + FPS + "; UPS: " + UPS;
                 LastFPS = FPS;
                 FPS = 0;
                 UPS = 0;
@@ -298,8 +298,8 @@ namespace BrothersForeverNS
                         case MenuButtons.SendFeedback:
                             SubmittableFeedbackText = FeedbackText.Replace(Environment.NewLine, ".ENTER.");
                             FeedbackText = "";
-                            Thread t6 = new Thread(SendFeedback);
-                            t6.Start();
+                            Thread feedbackThread = new Thread(SendFeedback);
+                            feedbackThread.Start();
                             CancelActivePopup(false);
                             Overhead(ii("Thank you.", "Děkujeme."), Color.White);
                             break;
@@ -356,10 +356,10 @@ namespace BrothersForeverNS
                                 {
                                     if (globalSettings.ConfirmEveryPurchase)
                                     {
-                                        int amount2 = (int)(selectedItemNum.Item.Cost * MERCHANT_BUY_FOR_PRICE_TIMES);
+                                        int saleAmount = (int)(selectedItemNum.Item.Cost * MERCHANT_BUY_FOR_PRICE_TIMES);
                                         Popup ret = new Popup(PopupType.Confirm,
-                                            ii("Do you really want to sell " + selectedItemNum.Item.DisplayName + " for " + amount2 + "?",
-                                            "Opravdu chcete prodat předmět " + selectedItemNum.Item.DisplayName + " za " + amount2 + "?"), Texture2DFromTexture2DID(selectedItemNum.Item.Icon),
+                                            ii("Do you really want to sell " + selectedItemNum.Item.DisplayName + " for " + saleAmount + "?",
+                                            "Opravdu chcete prodat předmět " + selectedItemNum.Item.DisplayName + " za " + saleAmount + "?"), Texture2DFromTexture2DID(selectedItemNum.Item.Icon),
                                             "CONFIRMTRADE", "SALE", ii("Yes", "Ano"), ii("No", "Ne"));
                                         ret.Item = selectedItemNum.Item;
                                         ret.SellerInventory = ActivePopup.MerchantInventory;
@@ -598,11 +598,11 @@ namespace BrothersForeverNS
                                 int lookingAtXInt = (int)lookingAtX;
                                 int lookingAtYInt = (int)lookingAtY;
 
-                                float shallIlookAt1 = Player.MonsterReach * i / 70;
+                                float lookDistance = Player.MonsterReach * i / 70;
 
                                 float shallMonsterLookX = Player.Location.X + Player.Heading.X * Player.MonsterReach * i / 70;
                                 float shallMonsterLookY = Player.Location.Y + Player.Heading.Y * Player.MonsterReach * i / 70;
-                                float basicAltitude = Player.BasicAltitude + PLAYER_CAMERA_HEIGHT / 2f + (float)Math.Tan(-Player.YAngle) * shallIlookAt1;
+                                float lookHeight = Player.BasicAltitude + PLAYER_CAMERA_HEIGHT / 2f + (float)Math.Tan(-Player.YAngle) * lookDistance;
 
                                 foreach (Monster mnstr in Monsters)
                                 {
@@ -627,11 +627,7 @@ namespace BrothersForeverNS
                                 if (Map.Exists(lookingAtXInt, lookingAtYInt) && Map.Policka[lookingAtXInt, lookingAtYInt].Blocking)
                                     frontBlocked = true;
 
-                                bool currentPositionOnly = true;
-                                float distanceOfHeight = basicAltitude;
-                                Vector2 whereIAmLooking = new Vector2(shallMonsterLookX, shallMonsterLookY);
-                                bool ignoreLineOfSight = false;
-                                if (IsBlocked(whereIAmLooking, ignoreLineOfSight, currentPositionOnly, distanceOfHeight))
+                                if (IsBlocked(new Vector2(shallMonsterLookX, shallMonsterLookY), false, true, lookHeight))
                                     frontLocation = true;
 
                                 if (frontLocation && frontBlocked)
@@ -694,7 +690,7 @@ namespace BrothersForeverNS
                                         if (InFrontOf.Type == ObstacleType.Radio)
                                         {
                                             PlaySFX(soundMusicPlayer);
-                                            if (this.BackgroundVoice == InFrontOf.VoiceDocument)
+                                            if (BackgroundVoice == InFrontOf.VoiceDocument)
                                             {
                                                 try
                                                 {
@@ -830,17 +826,17 @@ namespace BrothersForeverNS
                                     continue;
                                 }
 
-                                Vector2 diff2 = Player.Location - monster.Location;
-                                if (!monster.Alert && diff2.LengthSquared() <= monster.Sight * monster.Sight)
+                                Vector2 toPlayer = Player.Location - monster.Location;
+                                if (!monster.Alert && toPlayer.LengthSquared() <= monster.Sight * monster.Sight)
                                 {
                                     // Has Line Of Sight?
 
                                     float losLength = monster.Sight;
-                                    Vector2 losDelta = diff2 / losLength;
+                                    Vector2 losDelta = toPlayer / losLength;
                                     Vector2 losLocation = monster.Location;
 
                                     float losHeightDist = (Player.BasicAltitude + Player.Height / 2f) - (monster.BasicAltitude + monster.Height / 2f);
-                                    float losHeightStep = losHeightDist / (float)losLength;
+                                    float losHeightStep = losHeightDist / losLength;
                                     float losHeightPos = monster.BasicAltitude + monster.Height / 2f;
 
                                     for (int los = 0; los < losLength; los++)
@@ -888,14 +884,14 @@ namespace BrothersForeverNS
                                         step = monster.CurrentSpeed;
                                     else
                                     {
-                                        step = diff2;
+                                        step = toPlayer;
                                         step.Normalize();
                                         step *= MONSTER_VITESSE;
                                     }
 
                                     step *= elapsed;
 
-                                    if (diff2.LengthSquared() > MONSTER_MINDISTANCE_TO_PLAYER * MONSTER_MINDISTANCE_TO_PLAYER)
+                                    if (toPlayer.LengthSquared() > MONSTER_MINDISTANCE_TO_PLAYER * MONSTER_MINDISTANCE_TO_PLAYER)
                                     {
                                         Vector2 newTest = step + new Vector2((((float)rgen.NextDouble() - 0.5f) * 0.02f), 0.02f * ((float)rgen.NextDouble() - 0.5f));
                                         Vector2 newLocation = monster.Location + newTest;
@@ -946,7 +942,7 @@ namespace BrothersForeverNS
                                     }
                                     else if (!monster.Friendly) // Melee enemy
                                     {
-                                        if (diff2.LengthSquared() < 3)
+                                        if (toPlayer.LengthSquared() < 3)
                                         {
                                             monster.Charge -= FIRE_CHARGE;
                                             Player.HP -= monster.Strength;
@@ -957,8 +953,8 @@ namespace BrothersForeverNS
                                     }
                                 }
 
-                                diff2.Normalize();
-                                monster.Heading = diff2;
+                                toPlayer.Normalize();
+                                monster.Heading = toPlayer;
                                 monster.Charge += MONSTER_RECHARGE_SPEED * elapsed;
                                 if (monster.Charge >= FIRE_CHARGE)
                                     monster.Charge = FIRE_CHARGE;
@@ -1103,7 +1099,7 @@ namespace BrothersForeverNS
                 {
                     IsMouseVisible = false;
                     if (IsActive)
-                        Mouse.SetPosition((int)(SCREENWIDTH / 2), (int)(SCREENHEIGHT / 2));
+                        Mouse.SetPosition(SCREENWIDTH / 2, SCREENHEIGHT / 2);
                 }
                 else
                 {
@@ -1165,7 +1161,7 @@ namespace BrothersForeverNS
                     break;
                 case Screen.LoadingGame:
                     // Continue clicked (and everything is ok)
-                    if (true == (mouseLeftJustClicked || newKs.GetPressedKeys().Length > 0 || BriefingJumpToActionImmediately))
+                    if (mouseLeftJustClicked || newKs.GetPressedKeys().Length > 0 || BriefingJumpToActionImmediately)
                     {
                         if (LoadingPercentage >= 100)
                         {
@@ -1176,7 +1172,7 @@ namespace BrothersForeverNS
             }
 
             // KEYS TO INPUT BUFFER
-            bool ikl = false;
+            bool feedbackTyped = false;
             if (ActivePopup != null && ActivePopup.Type==PopupType.SendFeedback)
             {
                 if (keyInput.Buffer != "" && !VictoryBlockingInput)
@@ -1193,7 +1189,7 @@ namespace BrothersForeverNS
 
                     FeedbackText += klavesy;
                     
-                    ikl = true;
+                    feedbackTyped = true;
                     keyInput.ClearBuffer();
                 }
                 if (keyInput.BackSpace && FeedbackText.Length>0)
@@ -1205,7 +1201,7 @@ namespace BrothersForeverNS
                     FeedbackText+=Environment.NewLine;
                 }
             }
-            if(!ikl)
+            if(!feedbackTyped)
             keyInput.ClearBuffer();
 
             if (IsOptionsDisplayed)
@@ -1274,7 +1270,7 @@ namespace BrothersForeverNS
                             if (CurrentScreen == Screen.Level)
                             {
                                 StopVoice(CurrentVoice);
-                                StopVoice(this.BackgroundVoice);
+                                StopVoice(BackgroundVoice);
                                 if(level0Mechanical != null && level0Mechanical.State == SoundState.Playing) 
                                     level0Mechanical.Stop();
                                 CurrentScreen = Screen.Menu;
@@ -1332,7 +1328,7 @@ namespace BrothersForeverNS
                         InternetEqatecLog += "::ENVIRON=" + CurrentEnvironment.Name;
                     InternetEqatecLog += "::SCREEN=" + CurrentScreen + "::INSTALLID=" + globalSettings.InstallID;
                 }
-                this.NextEquatecSendIn = DateTime.Now.AddSeconds(2);
+                NextEquatecSendIn = DateTime.Now.AddSeconds(2);
                 Thread sendThread = new Thread(EquatecSend);
                 sendThread.Start();
             }
