@@ -14,7 +14,7 @@ namespace BrothersForeverNS
     public partial class BrothersForever : Microsoft.Xna.Framework.Game
     {
         int SCREENWIDTH = 1024; int SCREENHEIGHT = 768;
-        public static void DrawString(SpriteBatch sb, SpriteFont fnt, string text, Rectangle r, Color col, TextAlignment align, bool performWordWrap, Vector2 offsett, out Rectangle textBounds)
+        public static void DrawString(SpriteBatch sb, SpriteFont fnt, string text, Rectangle r, Color col, TextAlignment align, bool performWordWrap, Vector2 offset, out Rectangle textBounds)
         {
             textBounds = r;
             if (text == null) return;
@@ -25,41 +25,41 @@ namespace BrothersForeverNS
             Rectangle r2; lock (lines) r2 = ProcessLines(fnt, r, performWordWrap, lines); // size of the block of text that we want to render
 
             Vector2 pos = new Vector2(r.X, r.Y);
-            int yAlignment = 0, xAlignment;
+            int xAlignment = 0;
             switch (align)
             {
                 case TextAlignment.Bottom:
                     pos.Y = r.Bottom - r2.Height;
-                    yAlignment = 1; //center
+                    xAlignment = 1; //center
                     break;
                 case TextAlignment.BottomLeft:
                     pos.Y = r.Bottom - r2.Height;
-                    yAlignment = 0;
+                    xAlignment = 0;
                     break;
                 case TextAlignment.BottomRight:
                     pos.Y = r.Bottom - r2.Height;
-                    yAlignment = 2;
+                    xAlignment = 2;
                     break;
                 case TextAlignment.Left:
                     pos.Y = r.Y + (r.Height / 2 - r2.Height / 2);
-                    yAlignment = 0;
+                    xAlignment = 0;
                     break;
                 case TextAlignment.Middle:
                     pos.Y = r.Y + (r.Height / 2 - r2.Height / 2);
-                    yAlignment = 1; //center
+                    xAlignment = 1; //center
                     break;
                 case TextAlignment.Right:
                     pos.Y = r.Y + (r.Height / 2 - r2.Height / 2);
-                    yAlignment = 2;
+                    xAlignment = 2;
                     break;
                 case TextAlignment.Top:
-                    yAlignment = 1; //center
+                    xAlignment = 1; //center
                     break;
                 case TextAlignment.TopLeft:
-                    yAlignment = 0;
+                    xAlignment = 0;
                     break;
                 case TextAlignment.TopRight:
-                    yAlignment = 2;
+                    xAlignment = 2;
                     break;
             }
 
@@ -68,7 +68,7 @@ namespace BrothersForeverNS
                 string lineOfText = lines[i];
 
                 Vector2 lineSize = fnt.MeasureString(lineOfText);
-                switch (xAlignment = yAlignment)
+                switch (xAlignment)
                 {
                     case 0: pos.X = r.X; break;
                     case 1: pos.X = r.X + (r.Width / 2 - lineSize.X / 2); break;
@@ -77,7 +77,7 @@ namespace BrothersForeverNS
                 if (pos.Y + fnt.LineSpacing > r.Y + r.Height) break; //finish drawing out of bounds
                 pos = new Vector2((int)pos.X, (int)pos.Y);
 
-                sb.DrawString(fnt, lineOfText, pos + offsett, col);
+                sb.DrawString(fnt, lineOfText, pos + offset, col);
                 pos.Y += fnt.LineSpacing;
             }
             textBounds = r2;
@@ -152,7 +152,7 @@ namespace BrothersForeverNS
                 Quest chaliceQuest = Player.GetQuest("CHALICE");
                 if (chaliceQuest != null && chaliceQuest.Phase >= 2) chaliceAvailable = false;
                 environ.Structures.Add(CreateNewChest(DEFAULT_ENVIRONWISE_OBSTACLEID, environ.Tags["MAINCHEST"][0], true, -1, chestContent, chaliceAvailable));
-                Obstacle exit = new Obstacle(10001, "Exit", ObstacleType.House, PolickoToVector2(environ.Tags["EXIT"][0]), new Vector2(1f, 4f), 0f, textureDoor, environ.CeilingLevel, "Streamstep", null, null, "");
+                Obstacle exit = new Obstacle(DEFAULT_ENVIRONWISE_OBSTACLEID + 1, "Exit", ObstacleType.House, PolickoToVector2(environ.Tags["EXIT"][0]), new Vector2(1f, 4f), 0f, textureDoor, environ.CeilingLevel, "Streamstep", null, null, "");
                 environ.Structures.Add(exit);
             }
             return environ;
@@ -323,7 +323,7 @@ namespace BrothersForeverNS
                             float offsetscaleX = o.Rotation < 0.5f ? 1.00f : 0.90f;
                             float offsetscaleY = o.Rotation < 0.5f ? 0.90f : 1.00f;
 
-                            Matrix transformation = Matrix.CreateScale(o.Size.X * offsetscaleX, CurrentEnvironment.CeilingLevel - o.BasicAltitude, o.Size.Y * offsetscaleY) * Matrix.CreateTranslation((o.Location.X + (o.Size.X / 2)) * TILESIZE3D, (o.BasicAltitude + o.ModelYAdditionalTranslation + ((float)(CurrentEnvironment.CeilingLevel - o.BasicAltitude) / 2) - 0) * TILESIZE3D, (o.Location.Y + (o.Size.Y / 2)) * TILESIZE3D);
+                            Matrix transformation = Matrix.CreateScale(o.Size.X * offsetscaleX, CurrentEnvironment.CeilingLevel - o.BasicAltitude, o.Size.Y * offsetscaleY) * Matrix.CreateTranslation((o.Location.X + (o.Size.X / 2)) * TILESIZE3D, (o.BasicAltitude + o.ModelYAdditionalTranslation + ((CurrentEnvironment.CeilingLevel - o.BasicAltitude) / 2)) * TILESIZE3D, (o.Location.Y + (o.Size.Y / 2)) * TILESIZE3D);
                             effect.Texture = textureDoor;
 
                             effect.World = transformation;
@@ -334,7 +334,7 @@ namespace BrothersForeverNS
 
                             float enlarge = Math.Max(0, o.ClosingPhase - (1 - o.ClosingPhase) * 3);
                             Texture2D img = textureUnlockedDoor;
-                            if (o.Locked == true) img = textureLockedDoor;
+                            if (o.Locked) img = textureLockedDoor;
                             if (o.Rotation < 0.5f)
                             {
                                 Draw3DverticalRectangle(Matrix.CreateTranslation(new Vector3((o.ClosedLocation.X + (o.Size.X / 4) + 0.5f) * TILESIZE3D, (3 + o.BasicAltitude) * TILESIZE3D / enlarge, (o.ClosedLocation.Y - 0.3f) * TILESIZE3D)) * Matrix.CreateScale(1, enlarge, 1), img);
@@ -426,7 +426,7 @@ namespace BrothersForeverNS
                     foreach (Projectile p in Projectiles) //special treatment, transparent
                     {
                         if ((p.Location - Player.Location).LengthSquared() < 0.125f) continue;
-                        effect.World = Matrix.CreateScale(p.Enemy ? 0.04f : 0.01f) * Matrix.CreateTranslation((float)(p.Location.X * TILESIZE3D), (float)p.Y * TILESIZE3D, (float)p.Location.Y * TILESIZE3D);
+                        effect.World = Matrix.CreateScale(p.Enemy ? 0.04f : 0.01f) * Matrix.CreateTranslation(p.Location.X * TILESIZE3D, p.Y * TILESIZE3D, p.Location.Y * TILESIZE3D);
                         effect.Texture = p.Enemy ? imgProjectileBlue : textureProjectile;
                         effect.CurrentTechnique.Passes[0].Apply();
                         GraphicsDevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, 24, 0, 12);
@@ -441,29 +441,28 @@ namespace BrothersForeverNS
         public void DrawMinimap(Rectangle rectMap, Rectangle rectRealWorld, MiniMapMode mode)
         {
             float scale = (float)rectMap.Width / rectRealWorld.Width;
-            Rectangle recaca = new Rectangle(rectRealWorld.X, rectRealWorld.Y, rectRealWorld.Width, rectRealWorld.Height);
-            spriteBatch.Draw(this.CurrentEnvironment.Minimap, rectMap, recaca, Color.White);
-            foreach (Obstacle o in this.Obstacles)
+            spriteBatch.Draw(CurrentEnvironment.Minimap, rectMap, rectRealWorld, Color.White);
+            foreach (Obstacle o in Obstacles)
             {
                 if (o.Type == ObstacleType.Corpse && o.Location.X > rectRealWorld.X && o.Location.Y > rectRealWorld.Y && o.Location.X < rectRealWorld.X + rectRealWorld.Width && o.Location.Y < rectRealWorld.Y + rectRealWorld.Height)
                 {
                     int x = (int)o.Location.X - rectRealWorld.X, y = (int)o.Location.Y - rectRealWorld.Y;
-                    this.FillRectangle(new Rectangle(rectMap.X + x * rectMap.Width / rectRealWorld.Width - 2, rectMap.Y + y * rectMap.Height / rectRealWorld.Height - 2, 5, 5), Color.Yellow);
+                    FillRectangle(new Rectangle(rectMap.X + x * rectMap.Width / rectRealWorld.Width - 2, rectMap.Y + y * rectMap.Height / rectRealWorld.Height - 2, 5, 5), Color.Yellow);
                 }
                 if (o.Type == ObstacleType.House && o.Location.X > rectRealWorld.X && o.Location.Y > rectRealWorld.Y && o.Location.X < rectRealWorld.X + rectRealWorld.Width && o.Location.Y < rectRealWorld.Y + rectRealWorld.Height)
                 {
                     int x = (int)o.Location.X - rectRealWorld.X, y = (int)o.Location.Y - rectRealWorld.Y;
-                    this.FillRectangle(new Rectangle(rectMap.X + x * rectMap.Width / rectRealWorld.Width, rectMap.Y + y * rectMap.Height / rectRealWorld.Height, (int)(o.Size.X * scale), (int)(o.Size.Y * scale)), Color.Black);
+                    FillRectangle(new Rectangle(rectMap.X + x * rectMap.Width / rectRealWorld.Width, rectMap.Y + y * rectMap.Height / rectRealWorld.Height, (int)(o.Size.X * scale), (int)(o.Size.Y * scale)), Color.Black);
                 }
             }
-            foreach (Monster o in this.Monsters)
-                if (o.Location.X > rectRealWorld.X && o.Location.Y > rectRealWorld.Y && o.Location.X < rectRealWorld.X + rectRealWorld.Width && o.Location.Y < rectRealWorld.Y + rectRealWorld.Height)
+            foreach (Monster m in Monsters)
+                if (m.Location.X > rectRealWorld.X && m.Location.Y > rectRealWorld.Y && m.Location.X < rectRealWorld.X + rectRealWorld.Width && m.Location.Y < rectRealWorld.Y + rectRealWorld.Height)
                 {
-                    int x = (int)o.Location.X - rectRealWorld.X, y = (int)o.Location.Y - rectRealWorld.Y;
-                    this.FillRectangle(new Rectangle(rectMap.X + x * rectMap.Width / rectRealWorld.Width - 2, rectMap.Y + y * rectMap.Height / rectRealWorld.Height - 2, 5, 5), Color.Red);
+                    int x = (int)m.Location.X - rectRealWorld.X, y = (int)m.Location.Y - rectRealWorld.Y;
+                    FillRectangle(new Rectangle(rectMap.X + x * rectMap.Width / rectRealWorld.Width - 2, rectMap.Y + y * rectMap.Height / rectRealWorld.Height - 2, 5, 5), Color.Red);
                 }
-            spriteBatch.Draw(imgDialogueArrow, new Vector2(rectMap.X + rectMap.Width / 2, rectMap.Y + rectMap.Height / 2), null, Color.White, (float)Math.Atan2(this.Player.Heading.Y, this.Player.Heading.X), new Vector2(imgDialogueArrow.Width * 3 / 4, imgDialogueArrow.Height / 2), 0.2f, SpriteEffects.None, 0f);
-            this.DrawRectangle(rectMap, Color.Black, 2);
+            spriteBatch.Draw(imgDialogueArrow, new Vector2(rectMap.X + rectMap.Width / 2, rectMap.Y + rectMap.Height / 2), null, Color.White, (float)Math.Atan2(Player.Heading.Y, Player.Heading.X), new Vector2(imgDialogueArrow.Width * 3 / 4, imgDialogueArrow.Height / 2), 0.2f, SpriteEffects.None, 0f);
+            DrawRectangle(rectMap, Color.Black, 2);
         }
 
 
