@@ -1,4 +1,3 @@
-#define CONTENTVER
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -42,10 +41,10 @@ namespace BrothersForeverNS
                     DialogueNode prevnode = dialognode;
                     while (true)
                     {
-                        var prevnode2 = prevnode.ParentDialogue;
-                        if (prevnode2 == null)
+                        var parent = prevnode.ParentDialogue;
+                        if (parent == null)
                             break;
-                        prevnode = prevnode2;
+                        prevnode = parent;
                     }
                     CurrentDialogue = prevnode;
                 }
@@ -131,35 +130,30 @@ namespace BrothersForeverNS
                 spriteBatch.DrawString(fontDebug, ("Veškeré změny v nastavení jsou automaticky uloženy."), new Vector2(bluerectangle.X + 8, bluerectangle.Y + bluerectangle.Height - 104), Color.White);
 
                 bool ButtonSelected = globalSettings.PreferredWindowWidth == 1024;
-                DrawButton(MenuButtons.Resolution1024x768, ("Rozlišení 1024x768"), new Rectangle((int)(bluerectangle.X + 10), bluerectangle.Y + 20, 350, 60), 255, true, ButtonSelected);
+                DrawButton(MenuButtons.Resolution1024x768, ("Rozlišení 1024x768"), new Rectangle(bluerectangle.X + 10, bluerectangle.Y + 20, 350, 60), 255, true, ButtonSelected);
                 ButtonSelected = globalSettings.PreferredWindowWidth == 1280;
-                DrawButton(MenuButtons.Resolution1280x1024, ("Rozlišení 1280x1024"), new Rectangle((int)(bluerectangle.X + 10), (int)(bluerectangle.Y + 20 + 65), 350, 60), 255, true, ButtonSelected);
+                DrawButton(MenuButtons.Resolution1280x1024, ("Rozlišení 1280x1024"), new Rectangle(bluerectangle.X + 10, bluerectangle.Y + 20 + 65, 350, 60), 255, true, ButtonSelected);
                 ButtonSelected = globalSettings.PreferredWindowWidth == 1680;
-                DrawButton(MenuButtons.Resolution1680x1050, ("Rozlišení 1680x1050"), new Rectangle((int)(bluerectangle.X + 10), (int)(bluerectangle.Y + 20 + 130), 350, 60), 255, true, ButtonSelected);
+                DrawButton(MenuButtons.Resolution1680x1050, ("Rozlišení 1680x1050"), new Rectangle(bluerectangle.X + 10, bluerectangle.Y + 20 + 130, 350, 60), 255, true, ButtonSelected);
                 ButtonSelected = globalSettings.FullScreen;
-                DrawButton(MenuButtons.FullscreenMode, ("Celoobrazovkový režim"), new Rectangle((int)(bluerectangle.X + 10), (int)(bluerectangle.Y + 20 + 210), 350, 60), 255, true, ButtonSelected);
-                float Slider = globalSettings.MusicVolume;
-                DrawButton(MenuButtons.MusicVolume, ("Hlasitost hudby"), new Rectangle((int)(bluerectangle.X + 350 + 20), (int)(bluerectangle.Y + 20), 300, 60), 255, true, false, Slider);
-                float Slider2 = globalSettings.VoiceVolume;
-                DrawButton(MenuButtons.VoiceVolume, ("Hlasitost hlasu"), new Rectangle((int)(bluerectangle.X + 350 + 20), (int)(bluerectangle.Y + 20 + 60), 300, 60), 255, true, false, Slider2);
-                float Slider3 = globalSettings.SFXVolume;
-                DrawButton(MenuButtons.SFXVolume, ("Hlasitost zvuků"), new Rectangle((int)(bluerectangle.X + 350 + 20), (int)(bluerectangle.Y + 20 + 120), 300, 60), 255, true, false, Slider3);
-                float Slider4 = globalSettings.Sensitivity;
-                DrawButton(MenuButtons.SensitivitySlider, ("Senzitivita myši"), new Rectangle((int)(bluerectangle.X + 10), (int)(bluerectangle.Y + 20 + 275), 350, 60), 255, true, false, Slider4);
-                float Slider5 = globalSettings.VideoLevel == VIDEOLEVEL_LOW ? 0.0F : globalSettings.VideoLevel == VIDEOLEVEL_NORMAL ? 0.5F : 1.0F; 
-                DrawButton(MenuButtons.VideoSlider, ("Kvalita obrazu"), new Rectangle((int)(bluerectangle.X + 10), (int)(bluerectangle.Y + 20 + 335), 350, 60), 255, true, false, Slider5);
+                DrawButton(MenuButtons.FullscreenMode, ("Celoobrazovkový režim"), new Rectangle(bluerectangle.X + 10, bluerectangle.Y + 20 + 210, 350, 60), 255, true, ButtonSelected);
+                DrawButton(MenuButtons.MusicVolume, ("Hlasitost hudby"), new Rectangle(bluerectangle.X + 350 + 20, bluerectangle.Y + 20, 300, 60), 255, true, false, globalSettings.MusicVolume);
+                DrawButton(MenuButtons.VoiceVolume, ("Hlasitost hlasu"), new Rectangle(bluerectangle.X + 350 + 20, bluerectangle.Y + 20 + 60, 300, 60), 255, true, false, globalSettings.VoiceVolume);
+                DrawButton(MenuButtons.SFXVolume, ("Hlasitost zvuků"), new Rectangle(bluerectangle.X + 350 + 20, bluerectangle.Y + 20 + 120, 300, 60), 255, true, false, globalSettings.SFXVolume);
+                DrawButton(MenuButtons.SensitivitySlider, ("Senzitivita myši"), new Rectangle(bluerectangle.X + 10, bluerectangle.Y + 20 + 275, 350, 60), 255, true, false, globalSettings.Sensitivity);
+                DrawButton(MenuButtons.VideoSlider, ("Kvalita obrazu"), new Rectangle(bluerectangle.X + 10, bluerectangle.Y + 20 + 335, 350, 60), 255, true, false, globalSettings.VideoLevel == VIDEOLEVEL_LOW ? 0.0F : globalSettings.VideoLevel == VIDEOLEVEL_NORMAL ? 0.5F : 1.0F);
                 spriteBatch.DrawString(fontDebug, ("Povídavost hlavní postavy:"), new Vector2(bluerectangle.X + 370 + 15, bluerectangle.Y + 207), Color.White);
 
                 ButtonSelected = globalSettings.HlaskyFrequency == HlaskyFrequencies.None_Level1;
-                DrawButton(MenuButtons.HF2, ("Minimum hlášek"), new Rectangle((int)(bluerectangle.X + 370 + 20), (int)(bluerectangle.Y + 20 + 210), 300, 40), 255, true, ButtonSelected);
+                DrawButton(MenuButtons.HF2, ("Minimum hlášek"), new Rectangle(bluerectangle.X + 370 + 20, bluerectangle.Y + 20 + 210, 300, 40), 255, true, ButtonSelected);
                 ButtonSelected = globalSettings.HlaskyFrequency == HlaskyFrequencies.Some_Level2;
-                DrawButton(MenuButtons.HF3, ("Středně hlášek"), new Rectangle((int)(bluerectangle.X + 370 + 20), (int)(bluerectangle.Y + 20 + 250), 300, 40), 255, true, ButtonSelected);
+                DrawButton(MenuButtons.HF3, ("Středně hlášek"), new Rectangle(bluerectangle.X + 370 + 20, bluerectangle.Y + 20 + 250, 300, 40), 255, true, ButtonSelected);
                 ButtonSelected = globalSettings.HlaskyFrequency == HlaskyFrequencies.All_Level3;
-                DrawButton(MenuButtons.HF4, ("Všechny hlášky"), new Rectangle((int)(bluerectangle.X + 370 + 20), (int)(bluerectangle.Y + 20 + 290), 300, 40), 255, true, ButtonSelected);
+                DrawButton(MenuButtons.HF4, ("Všechny hlášky"), new Rectangle(bluerectangle.X + 370 + 20, bluerectangle.Y + 20 + 290, 300, 40), 255, true, ButtonSelected);
 
                 if (CurrentScreen == Screen.Level)
-                    DrawButton(MenuButtons.ReturnToGame, ("Zpět do hry"), new Rectangle((int)(bluerectangle.X + 10), bluerectangle.Y + 20 + 400, 300, 70), 255, true);
-                DrawButton(MenuButtons.ReturnToMenu, CurrentScreen == Screen.Menu ? "OK" : ("Návrat do hlavní nabídky"), new Rectangle((int)(bluerectangle.X + 10 + 380), bluerectangle.Y + 20 + 400, 300, 70), 255, true);
+                    DrawButton(MenuButtons.ReturnToGame, ("Zpět do hry"), new Rectangle(bluerectangle.X + 10, bluerectangle.Y + 20 + 400, 300, 70), 255, true);
+                DrawButton(MenuButtons.ReturnToMenu, CurrentScreen == Screen.Menu ? "OK" : ("Návrat do hlavní nabídky"), new Rectangle(bluerectangle.X + 10 + 380, bluerectangle.Y + 20 + 400, 300, 70), 255, true);
             }
         }
 
@@ -189,8 +183,7 @@ namespace BrothersForeverNS
             //intro slides
             if (CurrentScreen == Screen.Intro)
             {
-                Texture2D image = imgIntroSlide;
-                spriteBatch.Draw(image, fullscreenRect, color_white_alpha);
+                spriteBatch.Draw(imgIntroSlide, fullscreenRect, color_white_alpha);
             }
 
             if (CurrentScreen == Screen.Menu)
@@ -208,8 +201,8 @@ namespace BrothersForeverNS
             {
                 spriteBatch.Draw(imgBlueBackground, fullscreenRect, color_white_alpha);
                 DrawStringSimplified("Tip" + Environment.NewLine + Environment.NewLine + CurrentTip, new Rectangle(100, 580, SCREENWIDTH - 200, 300), color_black_alpha, fontMedium);
-                FillRectangle(new Rectangle(100, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), Color.FromNonPremultiplied((int)Color.Gray.R, (int)Color.Gray.G, (int)Color.Gray.B, alpha255));
-                FillRectangle(new Rectangle(100, SCREENHEIGHT - 70, (int)((SCREENWIDTH - 200) * LoadingPercentage / 100f), 50), LoadingPercentage >= 99.0f ? Color.FromNonPremultiplied((int)Color.Lime.R, (int)Color.Lime.G, (int)Color.Lime.B, alpha255) : Color.FromNonPremultiplied((int)Color.Aqua.R, (int)Color.Aqua.G, (int)Color.Aqua.B, alpha255));
+                FillRectangle(new Rectangle(100, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), Color.FromNonPremultiplied(Color.Gray.R, Color.Gray.G, Color.Gray.B, alpha255));
+                FillRectangle(new Rectangle(100, SCREENHEIGHT - 70, (int)((SCREENWIDTH - 200) * LoadingPercentage / 100f), 50), LoadingPercentage >= 99.0f ? Color.FromNonPremultiplied(Color.Lime.R, Color.Lime.G, Color.Lime.B, alpha255) : Color.FromNonPremultiplied(Color.Aqua.R, Color.Aqua.G, Color.Aqua.B, alpha255));
                 DrawRectangle(new Rectangle(100, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), color_black_alpha, 1);
                 DrawStringSimplified(LoadingPercentage >= 99.0f ? ii("Press any key or left-click to continue", "Stiskněte libovolnou klávesu nebo levé tlačítko myši pro pokračování") : (ii("Loading ", "Nahrávám ") + LoadingText + "..."), new Rectangle(100, SCREENHEIGHT - 70, SCREENWIDTH - 200, 50), color_black_alpha, fontMedium, TextAlignment.Middle);
             }
@@ -255,11 +248,8 @@ namespace BrothersForeverNS
                         }
                         if (TargetScreen == Screen.LoadingGame)
                         {
-                            var starttingthread = new System.Threading.ParameterizedThreadStart(StartOrLoadGame);
-                            var threadparameters = new StartOrLoadGameParams(true, "");
-                            var newthread = new System.Threading.Thread(starttingthread);
                             LoadingPercentage = 0.0f;
-                            newthread.Start(threadparameters);
+                            new System.Threading.Thread(StartOrLoadGame).Start(new StartOrLoadGameParams(true, ""));
                             BriefingJumpToActionImmediately = false;
                             ChangeScreenToLoadingGame();
                         }
@@ -332,7 +322,7 @@ namespace BrothersForeverNS
 
                     if (newMs.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
                     {
-                        spriteBatch.Draw(imgButtonMouseOver, rectangle, Color.FromNonPremultiplied((int)Color.Yellow.R, (int)Color.Yellow.G, (int)Color.Yellow.B, alfa));
+                        spriteBatch.Draw(imgButtonMouseOver, rectangle, Color.FromNonPremultiplied(Color.Yellow.R, Color.Yellow.G, Color.Yellow.B, alfa));
                     }
                     else
                     {
@@ -363,7 +353,7 @@ namespace BrothersForeverNS
                     }
                     if (newMs.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
                     {
-                        spriteBatch.Draw(imgGiantButtonMouseOver, rectangle, Color.FromNonPremultiplied((int)Color.Yellow.R, (int)Color.Yellow.G, (int)Color.Yellow.B, alfa));
+                        spriteBatch.Draw(imgGiantButtonMouseOver, rectangle, Color.FromNonPremultiplied(Color.Yellow.R, Color.Yellow.G, Color.Yellow.B, alfa));
                     }
                     else
                     {
@@ -379,7 +369,7 @@ namespace BrothersForeverNS
             if (style == InterfaceControlStyle.BlueDialogue)
             {
                 bool ismouseover = IsMouseOver(rectangle);
-                Color textcolor = Color.FromNonPremultiplied((int)Color.Black.R, (int)Color.Black.G, (int)Color.Black.B, alfa);
+                Color textcolor = Color.FromNonPremultiplied(Color.Black.R, Color.Black.G, Color.Black.B, alfa);
                 if (ismouseover)
                 {
                     if (popup == null || popup == ActivePopup)
@@ -389,14 +379,14 @@ namespace BrothersForeverNS
                     DialogueNodeMouseOver = CurrentDialogue.Options[dialogueoption];
                     if (newMs.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
                     {
-                        FillRectangle(rectangle, Color.FromNonPremultiplied((int)Color.Blue.R, (int)Color.Blue.G, (int)Color.Blue.B, alfa));
-                        textcolor = Color.FromNonPremultiplied((int)Color.White.R, (int)Color.White.G, (int)Color.White.B, alfa);
-                        DrawRectangle(rectangle, Color.FromNonPremultiplied((int)Color.White.R, (int)Color.White.G, (int)Color.White.B, alfa));
+                        FillRectangle(rectangle, Color.FromNonPremultiplied(Color.Blue.R, Color.Blue.G, Color.Blue.B, alfa));
+                        textcolor = Color.FromNonPremultiplied(Color.White.R, Color.White.G, Color.White.B, alfa);
+                        DrawRectangle(rectangle, Color.FromNonPremultiplied(Color.White.R, Color.White.G, Color.White.B, alfa));
                     }
                     else
                     {
-                        FillRectangle(rectangle, Color.FromNonPremultiplied((int)Color.Aquamarine.R, (int)Color.Aquamarine.G, (int)Color.Aquamarine.B, alfa));
-                        DrawRectangle(rectangle, Color.FromNonPremultiplied((int)Color.Black.R, (int)Color.Black.G, (int)Color.Black.B, alfa));
+                        FillRectangle(rectangle, Color.FromNonPremultiplied(Color.Aquamarine.R, Color.Aquamarine.G, Color.Aquamarine.B, alfa));
+                        DrawRectangle(rectangle, Color.FromNonPremultiplied(Color.Black.R, Color.Black.G, Color.Black.B, alfa));
                     }
                 }
                 DrawStringSimplified(text, new Rectangle(rectangle.X + 2, rectangle.Y + 3, rectangle.Width, rectangle.Height - 6), textcolor, fontMedium, TextAlignment.TopLeft);
@@ -405,7 +395,7 @@ namespace BrothersForeverNS
             {
                 bool ismouseover = IsMouseOver(rectangle);
                 Rectangle radiorectangle = new Rectangle(rectangle.X, rectangle.Y + rectangle.Height / 2 - 10, 20, 20);
-                Color radiocolor = Color.FromNonPremultiplied((int)Color.Aquamarine.R, (int)Color.Aquamarine.G, (int)Color.Aquamarine.B, alfa);
+                Color radiocolor = Color.FromNonPremultiplied(Color.Aquamarine.R, Color.Aquamarine.G, Color.Aquamarine.B, alfa);
                 if (ismouseover)
                 {
                     if (popup == null || popup == ActivePopup)
@@ -414,9 +404,9 @@ namespace BrothersForeverNS
                         MouseOverSlide = slidervalue;
                     }
                     if (newMs.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
-                        radiocolor = Color.FromNonPremultiplied((int)Color.Blue.R, (int)Color.Blue.G, (int)Color.Blue.B, alfa);
+                        radiocolor = Color.FromNonPremultiplied(Color.Blue.R, Color.Blue.G, Color.Blue.B, alfa);
                     else
-                        radiocolor = Color.FromNonPremultiplied((int)Color.Yellow.R, (int)Color.Yellow.G, (int)Color.Yellow.B, alfa);
+                        radiocolor = Color.FromNonPremultiplied(Color.Yellow.R, Color.Yellow.G, Color.Yellow.B, alfa);
                 }
                 FillRectangle(radiorectangle, radiocolor);
                 if (selected)
@@ -440,16 +430,16 @@ namespace BrothersForeverNS
                         DialogueNodeMouseOver = CurrentDialogue.Options[dialogueoption];
                     }
                     if (newMs.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
-                        FillRectangle(rectangle, Color.FromNonPremultiplied((int)Color.DeepPink.R, (int)Color.DeepPink.G, (int)Color.DeepPink.B, alfa));
+                        FillRectangle(rectangle, Color.FromNonPremultiplied(Color.DeepPink.R, Color.DeepPink.G, Color.DeepPink.B, alfa));
                     else
-                        FillRectangle(rectangle, Color.FromNonPremultiplied((int)Color.Yellow.R, (int)Color.Yellow.G, (int)Color.Yellow.B, alfa));
+                        FillRectangle(rectangle, Color.FromNonPremultiplied(Color.Yellow.R, Color.Yellow.G, Color.Yellow.B, alfa));
                 }
                 else
                 {
                     if (selected)
-                        FillRectangle(rectangle, Color.FromNonPremultiplied((int)Color.Lime.R, (int)Color.Lime.G, (int)Color.Lime.B, alfa));
+                        FillRectangle(rectangle, Color.FromNonPremultiplied(Color.Lime.R, Color.Lime.G, Color.Lime.B, alfa));
                     else
-                        FillRectangle(rectangle, Color.FromNonPremultiplied((int)Color.White.R, (int)Color.White.G, (int)Color.White.B, alfa));
+                        FillRectangle(rectangle, Color.FromNonPremultiplied(Color.White.R, Color.White.G, Color.White.B, alfa));
                 }
                 DrawRectangle(rectangle, Color.Black);
                 DrawRectangle(new Rectangle(rectangle.X + 2, rectangle.Y + 2, rectangle.Width - 4, rectangle.Height - 4), Color.Black);
@@ -471,9 +461,9 @@ namespace BrothersForeverNS
             return (newMs.X >= rect.X && newMs.Y >= rect.Y && newMs.X < rect.X + rect.Width && newMs.Y < rect.Y + rect.Height);
         }
 
-        private void SetHeading(Vector2 vector2)
+        private void SetHeading(Vector2 heading)
         {
-            Player.Rotation = (float)Math.Atan2(vector2.X, vector2.Y);
+            Player.Rotation = (float)Math.Atan2(heading.X, heading.Y);
         }
 
         private void SetHeading(float r)

@@ -428,9 +428,8 @@ namespace BrothersForeverNS
                     {
                         if (so.ID == -1)
                         {
-                            Texture2D tu = GetTextureByMonsterName(so.MonsterName);
                             Monster m = new Monster(-1, so.MonsterName, so.Location.X, so.Location.Y, false, 35, false,
-                                tu, 18, 2, 2f, 1f, 1f, 4f);
+                                GetTextureByMonsterName(so.MonsterName), 18, 2, 2f, 1f, 1f, 4f);
                             CurrentEnvironment.Structures.Add(LayCorpse(m, InventoryFromSavedInventory(so.Inventory)));
                         }
                         else
@@ -481,9 +480,9 @@ namespace BrothersForeverNS
             LoadingPercentage = startpercentage + (endpercentage - startpercentage) * 1f;
         }
 
-        private void SetLighting(Environ CurrentEnvironment)
+        private void SetLighting(Environ environ)
         {
-            if (CurrentEnvironment.Indoors)
+            if (environ.Indoors)
             {
                 effect.LightingEnabled = true;
                 effect.AmbientLightColor = new Vector3(0.6f, 0.6f, 0.6f);
@@ -513,12 +512,12 @@ namespace BrothersForeverNS
             Environs.Clear();
 
             Texture2D streamstepTexture;
-            using (FileStream fsChunk1 = new FileStream(@"./Data/Maps/Streamstep.bmp", FileMode.Open))
-                streamstepTexture = Texture2D.FromStream(graphics.GraphicsDevice, fsChunk1);
+            using (FileStream streamstepBitmap = new FileStream(@"./Data/Maps/Streamstep.bmp", FileMode.Open))
+                streamstepTexture = Texture2D.FromStream(graphics.GraphicsDevice, streamstepBitmap);
 
             Texture2D templeTexture;
-            using (FileStream fsChunk2 = new FileStream(@"./Data/Maps/Temple.bmp", FileMode.Open))
-                templeTexture = Texture2D.FromStream(graphics.GraphicsDevice, fsChunk2);
+            using (FileStream templeBitmap = new FileStream(@"./Data/Maps/Temple.bmp", FileMode.Open))
+                templeTexture = Texture2D.FromStream(graphics.GraphicsDevice, templeBitmap);
 
             Environ Streamstep = new Environ(@"Streamstep", streamstepTexture, imgIconStreamstep);
             Environs.Add(Streamstep);
@@ -551,8 +550,8 @@ namespace BrothersForeverNS
 
             if (CurrentEnvironment.Name == "Abandoned Temple")
             {
-                Quest A =Player.GetQuest("CHALICE");
-                if (A != null && A.Phase == 0)
+                Quest chaliceQuest =Player.GetQuest("CHALICE");
+                if (chaliceQuest != null && chaliceQuest.Phase == 0)
                     QuestAdvancePhase("CHALICE");
             }
 
