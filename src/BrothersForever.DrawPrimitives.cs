@@ -23,7 +23,6 @@ namespace BrothersForeverNS
         public void DrawStringSimplified(string text, Rectangle rect, Color color, SpriteFont font = null, TextAlignment alignment = TextAlignment.TopLeft)
         {
             if (font == null) font = fontDebug;
-            Rectangle _;
             DrawString(spriteBatch, font, text, rect, color, alignment, true, new Vector2(0, 0), out _);
         }
         

@@ -1,7 +1,7 @@
 // Stand-in for the FMOD Ex sound system's managed API (namespace FMOD), whose native
 // library cannot be had. It plays through MonoGame's SoundEffect / SoundEffectInstance.
 // Written from the game's own calls: it holds only the members the game uses, next to
-// src/Streamstep/FMODWrapper/FMOD.cs (VERSION, TAG, Factory), which it compiles with.
+// src/FMOD/FMOD.cs (VERSION, TAG, Factory), which it compiles with.
 #nullable disable
 
 using System;
