@@ -45,7 +45,7 @@ namespace FMOD
 
     public class Factory
     {
-        [DllImport("fmodex", EntryPoint="FMOD_System_Create")]
+        [DllImport(VERSION.dll)]
         private static extern RESULT FMOD_System_Create(ref IntPtr system);
 
         public static RESULT System_Create(ref System system)
@@ -56,15 +56,15 @@ namespace FMOD
             }
             RESULT result = RESULT.OK;
             IntPtr raw = new IntPtr();
-            System system2 = null;
+            System newSystem = null;
             result = FMOD_System_Create(ref raw);
             if (result != RESULT.OK)
             {
                 return result;
             }
-            system2 = new System();
-            system2.setRaw(raw);
-            system = system2;
+            newSystem = new System();
+            newSystem.setRaw(raw);
+            system = newSystem;
             return result;
         }
     }
