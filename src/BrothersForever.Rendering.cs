@@ -397,10 +397,10 @@ namespace BrothersForeverNS
                 #region Monster reorder
                 ///Order the monsters from the farthest to the nearest one
                 if (executeSortMonsters)
-                    for (int i = 2; i < Monsters.Count; i++)
+                    for (int i = 1; i < Monsters.Count; i++)
                     {
                         int j = i;
-                        while (j > 1 && (Monsters[j].Location - Player.Location).LengthSquared() > (Monsters[j - 1].Location - Player.Location).LengthSquared())
+                        while (j > 0 && (Monsters[j].Location - Player.Location).LengthSquared() > (Monsters[j - 1].Location - Player.Location).LengthSquared())
                         {
                             Monster tmp = Monsters[j], tmp2 = Monsters[j - 1];
                             Monsters[j] = tmp2;

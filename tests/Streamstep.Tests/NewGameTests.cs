@@ -27,7 +27,13 @@ namespace Streamstep.Tests
                 Assert.Single(host.Obstacles, o => o.EnvironmentDungeonEntranceName == "Abandoned Temple");
                 Assert.Equal(host.Obstacles.Count, host.Obstacles.Select(o => o.ID).Distinct().Count());
                 Assert.Equal(7, host.Game.Monsters.Count);
+                Monster nearest = host.Game.Monsters.OrderBy(m => (m.Location - host.Player.Location).LengthSquared()).First();
+                host.Game.Monsters.Remove(nearest);
+                host.Game.Monsters.Insert(0, nearest);
             });
+            host.Frames(1);
+            float[] distances = host.Game.Monsters.Select(m => (m.Location - host.Player.Location).LengthSquared()).ToArray();
+            Assert.Equal(distances.OrderByDescending(d => d), distances);
         }
 
         [Fact]
