@@ -463,7 +463,7 @@ namespace BrothersForeverNS
 
         private void SetHeading(Vector2 heading)
         {
-            Player.Rotation = (float)Math.Atan2(heading.X, heading.Y);
+            SetHeading((float)Math.Atan2(heading.X, heading.Y));
         }
 
         private void SetHeading(float r)

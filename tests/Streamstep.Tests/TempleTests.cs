@@ -26,6 +26,7 @@ namespace Streamstep.Tests
                 EnterTemple();
                 Assert.Equal("Abandoned Temple", host.Game.CurrentEnvironment.Name);
                 Assert.Equal(new Vector2(2.5f, 21.5f), host.Player.Location);
+                Assert.Equal(1f, host.Player.Heading.X, 4);
                 Monster killed = host.Game.Monsters[0];
                 int monsters = host.Game.Monsters.Count;
                 host.Game.EnemyKilled(killed);
@@ -37,6 +38,7 @@ namespace Streamstep.Tests
                 host.Enter(host.Obstacles.Single(o => o.Name == "Exit"));
                 Assert.Equal("Streamstep", host.Game.CurrentEnvironment.Name);
                 Assert.Equal(new Vector2(143f, 243f), host.Player.Location);
+                Assert.Equal(-1f, host.Player.Heading.Y, 4);
 
                 EnterTemple();
                 Assert.Equal(monsters - 1, host.Game.Monsters.Count);
