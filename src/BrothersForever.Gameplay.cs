@@ -584,7 +584,7 @@ namespace BrothersForeverNS
 					o.Y += (elapsedSeconds * 20f);
 					if (o.Y >= 300)
 					{
-						this.Overheads.RemoveAt(i);
+						this.Overheads.RemoveAt(i--);
 					}
 				}
 		}

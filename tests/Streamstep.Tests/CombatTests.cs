@@ -46,6 +46,16 @@ namespace Streamstep.Tests
             {
                 Assert.DoesNotContain(host.Obstacles, o => o.Type == ObstacleType.Corpse);
                 Assert.True(host.Player.Gold > 0);
+                List<Overhead> overheads = host.Game.Overheads;
+                Overhead killed = overheads[overheads.Count - 2], loot = overheads.Last();
+                float lootY = loot.Y;
+                killed.Y = 300f;
+                Microsoft.Xna.Framework.Graphics.SpriteBatch sb = host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch");
+                sb.Begin();
+                host.Game.DrawOverheads(1f);
+                sb.End();
+                Assert.DoesNotContain(killed, overheads);
+                Assert.Equal(lootY + 20f, loot.Y);
             });
         }
 
