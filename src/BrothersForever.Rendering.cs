@@ -124,6 +124,7 @@ namespace BrothersForeverNS
                     {
                         combined = false;
                         lineSize = fnt.MeasureString(lines[i]);
+                        if (lineSize.X > textBounds.Width) textBounds.Width = (int)lineSize.X;
                         textBounds.Height += fnt.LineSpacing;
                         i++;
                     }

@@ -43,6 +43,13 @@ namespace Streamstep.Tests
                 Type('x', Keys.X);
                 host.Click();
                 Assert.Equal("Hi" + Environment.NewLine + "x", host.Game.FeedbackText);
+                Microsoft.Xna.Framework.Graphics.SpriteFont font = host.Get<Microsoft.Xna.Framework.Graphics.SpriteFont>("fontMedium");
+                Microsoft.Xna.Framework.Graphics.SpriteBatch sb = host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch");
+                string word = new string('w', 60);
+                sb.Begin();
+                BrothersForever.DrawString(sb, font, word, new Rectangle(0, 0, 200, 300), Color.Black, BrothersForever.TextAlignment.TopLeft, true, Vector2.Zero, out Rectangle bounds);
+                sb.End();
+                Assert.Equal((int)font.MeasureString(word).X, bounds.Width);
                 host.CloseTalk();
             });
         }
