@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BrothersForeverNS;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -50,7 +51,7 @@ namespace Streamstep.Tests
                 Overhead killed = overheads[overheads.Count - 2], loot = overheads.Last();
                 float lootY = loot.Y;
                 killed.Y = 300f;
-                Microsoft.Xna.Framework.Graphics.SpriteBatch sb = host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch");
+                SpriteBatch sb = host.Get<SpriteBatch>("spriteBatch");
                 sb.Begin();
                 host.Game.DrawOverheads(1f);
                 sb.End();

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using BrothersForeverNS;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -43,8 +44,8 @@ namespace Streamstep.Tests
                 Type('x', Keys.X);
                 host.Click();
                 Assert.Equal("Hi" + Environment.NewLine + "x", host.Game.FeedbackText);
-                Microsoft.Xna.Framework.Graphics.SpriteFont font = host.Get<Microsoft.Xna.Framework.Graphics.SpriteFont>("fontMedium");
-                Microsoft.Xna.Framework.Graphics.SpriteBatch sb = host.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("spriteBatch");
+                SpriteFont font = host.Get<SpriteFont>("fontMedium");
+                SpriteBatch sb = host.Get<SpriteBatch>("spriteBatch");
                 string word = new string('w', 60);
                 sb.Begin();
                 BrothersForever.DrawString(sb, font, word, new Rectangle(0, 0, 200, 300), Color.Black, BrothersForever.TextAlignment.TopLeft, true, Vector2.Zero, out Rectangle bounds);
